@@ -1,0 +1,7 @@
+namespace bridazo
+{
+    public class HSMSetting
+    {
+        public string PKCS11LibPath { get; set; }
+    }
+}

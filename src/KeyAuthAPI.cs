@@ -1,0 +1,162 @@
+using RestSharp;
+using System;
+using System.Net;
+using System.Threading.Tasks;
+
+namespace bridazo
+{
+    /// <summary>
+    /// Calls that read and set the one-time-password authorisation of HSM signing key labels.
+    /// </summary>
+    public static class KeyAuthAPI
+    {
+        /// <summary>
+        /// Get Profile Key Label Authorization Status
+        /// </summary>
+        /// <param name="sessionInfo">Session Info Object</param>
+        public static TxnRespWithObj<ProfKeyLabelAuthStatus> GetProfKeyLabelAuthStatus(APISession sessionInfo)
+        {
+            var exec = false;
+            var result = "Error";
+            ApiTxnLogArgs Args = null;
+            ProfKeyLabelAuthStatus respObj = null;
+            // The start result is ignored, so the request is sent even when credentials are
+            // missing or the transaction was cancelled. This also guarantees that slot 0 exists
+            // before TxnId[0] is read below.
+            sessionInfo.StartAPITxn();
+            try
+            {
+                RestClient client = new RestClient(sessionInfo.BaseUrl + "/signer/CSCUtilsV1/GetProfKeyLabelAuthStatus");
+                var proxy = WebRequest.DefaultWebProxy;
+                // Uses the process-wide default proxy and sets its credentials to those of the
+                // current Windows user. This changes the shared proxy object for every user of it.
+                proxy.Credentials = CredentialCache.DefaultCredentials;
+                client.Proxy = proxy;
+                RestRequest request = new RestRequest(Method.GET);
+                sessionInfo.AddApiHeaders(request);
+                request.AddQueryParameter("ProfileName", sessionInfo.ProfileName);
+                IRestResponse response = client.Execute(request);
+
+                
+                // No profile or action is passed, so the log record for this call has neither.
+                Args = APITools.ScanAPIResponse(sessionInfo.TxnId[0], null, null, response);
+                // On success OutcomeMsg is null, but it is replaced by "Success" once decoding
+                // works.
+                result = Args.OutcomeMsg;
+                // Assignment, not comparison. exec takes the scan result and the branch runs only
+                // on success.
+                if (exec = Args.IsSuccess)
+                {
+                    try
+                    {
+                        respObj = Newtonsoft.Json.JsonConvert.DeserializeObject<ProfKeyLabelAuthStatus>(response.Content.ToString());
+                        result = "Success";
+                    }
+                    catch
+                    {
+                        exec = false;
+                        result = Properties.Resources.DecodingError;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                exec = false;
+                result = ex.Message;
+            }
+            // Args is still null when the request threw, so LogAPITxn must accept null.
+            sessionInfo.LogAPITxn(Args);
+            return new TxnRespWithObj<ProfKeyLabelAuthStatus> { IsSuccess = exec, TxnOutcome = result, RespObj = respObj };
+        }
+
+        /// <summary>
+        /// Generate Key Authorization OTP.
+        /// </summary>
+        /// <param name="sessionInfo">Session Info Object</param>
+        /// <param name="KeyLabel">KeyLabel</param>
+        public static async Task<TxnResp> GenKeyAuthOTPAsync(APISession sessionInfo, string KeyLabel)
+        {
+            var rslt = new TxnResp();
+            ApiTxnLogArgs Args = null;
+            try
+            {
+                // StartAPITxn is not called here. Slot 0 must already exist from an earlier call
+                // on this session, or TxnId[0] below throws; that exception is caught and turned
+                // into a failed result.
+                RestClient client = new RestClient(sessionInfo.BaseUrl + "/signer/KeyAuthV1/GenKeyAuthOTP");
+                var proxy = WebRequest.DefaultWebProxy;
+                proxy.Credentials = CredentialCache.DefaultCredentials;
+                client.Proxy = proxy;
+                RestRequest request = new RestRequest(Method.GET);
+                sessionInfo.AddApiHeaders(request);
+                request.AddQueryParameter("KeyLabel", KeyLabel);
+                request.AddQueryParameter("ClientAppProfName", sessionInfo.AppProfileName);
+                // Runs synchronously despite the async signature, so the caller's thread blocks
+                // until the reply arrives.
+                IRestResponse response = client.Execute(request);
+
+                
+                Args = APITools.ScanAPIResponse(sessionInfo.TxnId[0], sessionInfo.ProfileName, "GenKeyAuthOTP", response);
+                rslt.IsSuccess = Args.IsSuccess;
+                rslt.TxnOutcome = Args.OutcomeMsg;
+                // ErrCode is null on success and on any failure caught below.
+                rslt.ErrorCode = Args.ErrCode;
+            }
+            catch (Exception ex)
+            {
+                rslt.IsSuccess = false;
+                rslt.TxnOutcome = ex.Message;
+            }
+            sessionInfo.LogAPITxn(Args);
+            return rslt;
+        }
+
+        /// <summary>
+        /// Set Key Authorization OTP.
+        /// </summary>
+        /// <param name="sessionInfo">Session Info Object</param>
+        /// <param name="KeyLabel">KeyLabel</param>
+        /// <param name="OTP">Auth OTP</param>
+        public static async Task<TxnResp> SetKeyAuthOTPAsync(APISession sessionInfo, string KeyLabel, string OTP)
+        {
+            var rslt = new TxnResp();
+            ApiTxnLogArgs Args = null;
+            try
+            {
+                // Relies on the same earlier StartAPITxn as GenKeyAuthOTPAsync for the TxnId[0]
+                // slot.
+                RestClient client = new RestClient(sessionInfo.BaseUrl + "/signer/KeyAuthV1/SetKeyAuthOTP");
+                var proxy = WebRequest.DefaultWebProxy;
+                proxy.Credentials = CredentialCache.DefaultCredentials;
+                client.Proxy = proxy;
+                RestRequest request = new RestRequest(Method.POST);
+                sessionInfo.AddApiHeaders(request);
+                
+                    var body = new ReqSetKeyAuthOTP()
+                    {
+                        ClientAppProfName = sessionInfo.AppProfileName,
+                        KeyLabel = KeyLabel,
+                        OTP = OTP
+                    };
+                // Serialised as JSON because AddApiHeaders has already set the request format.
+                request.AddBody(body);                
+                IRestResponse response = client.Execute(request);
+
+                
+                Args = APITools.ScanAPIResponse(sessionInfo.TxnId[0], sessionInfo.ProfileName, "SetKeyAuthOTP", response);
+                rslt.IsSuccess = Args.IsSuccess;
+                rslt.TxnOutcome = Args.OutcomeMsg;
+                rslt.ErrorCode = Args.ErrCode;
+            }
+            catch (Exception ex)
+            {
+                rslt.IsSuccess = false;
+                rslt.TxnOutcome = ex.Message;
+            }
+            // Logged whether or not the call succeeded. Args is null when an exception occurred
+            // before the scan.
+            sessionInfo.LogAPITxn(Args);
+            return rslt;
+        }
+    }
+}

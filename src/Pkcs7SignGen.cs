@@ -1,0 +1,174 @@
+using Net.Pkcs11Interop.Common;
+using Net.Pkcs11Interop.HighLevelAPI;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.Cms;
+using Org.BouncyCastle.Asn1.Pkcs;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Security.Certificates;
+using Org.BouncyCastle.X509;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Security.Cryptography;
+using ContentInfo = Org.BouncyCastle.Asn1.Cms.ContentInfo;
+using IssuerAndSerialNumber = Org.BouncyCastle.Asn1.Cms.IssuerAndSerialNumber;
+using SignedData = Org.BouncyCastle.Asn1.Cms.SignedData;
+using SignerInfo = Org.BouncyCastle.Asn1.Cms.SignerInfo;
+using Time = Org.BouncyCastle.Asn1.Cms.Time;
+using X509Certificate = Org.BouncyCastle.X509.X509Certificate;
+
+namespace bridazo
+{
+    public static class Pkcs7SignGen
+    {
+        public static TxnResp GetDetachedSign(PKCSSession PS, byte[] dataHash, string ProfileName
+            , HashAlgorithm hashAlgo)
+        {
+            TxnResp resp = new TxnResp() { IsSuccess = true };
+
+            ProfileCerts profileCerts = GetProfileCertificates(PS, ProfileName);
+            X509Certificate cert = CertUtils.ToBouncyCastleObject(profileCerts.SigningCert);
+            try
+            {
+                cert.CheckValidity();
+            }
+            catch (CertificateExpiredException)
+            {
+                resp.IsSuccess = false;
+                resp.TxnOutcome = "The certificate has expired.";
+            }
+            catch (CertificateNotYetValidException)
+            {
+                resp.IsSuccess = false;
+                resp.TxnOutcome = "The certificate isn't valid yet.";
+            }
+            if (resp.IsSuccess)
+            {
+                byte[] sigData = GeneratePKCS7Signature(PS, dataHash, true, cert, profileCerts.CertPath, hashAlgo);
+                resp.TxnOutcome = Convert.ToBase64String(sigData);                
+            }
+            return resp;
+        }
+
+        public static ProfileCerts GetProfileCertificates(PKCSSession PS, string ProfileName)
+        {
+            string strProfileName = ProfileName;
+            ProfileCerts p;
+            if (!PkcsUtils.dictCertPath.TryGetValue(strProfileName, out p))
+            {
+                p = new ProfileCerts();
+                p.SigningCert = GetSigningCertificate(PS);
+
+                p.CertPath = CertUtils.BuildCertPath(p.SigningCert, GetAllCertificates(), true);
+                if (!PkcsUtils.dictCertPath.ContainsKey(strProfileName))
+                {
+                    PkcsUtils.dictCertPath.Add(strProfileName, p);
+                }
+            }
+            return p;
+        }
+
+        private static byte[] GetSigningCertificate(PKCSSession PS)
+        {
+            List<ObjectAttribute> attributes = new List<ObjectAttribute>();
+            attributes.Add(new ObjectAttribute(CKA.CKA_CLASS, CKO.CKO_CERTIFICATE));
+            attributes.Add(new ObjectAttribute(CKA.CKA_CERTIFICATE_TYPE, CKC.CKC_X_509));
+
+            if (!String.IsNullOrEmpty(PS.CertLabel))
+                attributes.Add(new ObjectAttribute(CKA.CKA_LABEL, PS.CertLabel));
+            if (!String.IsNullOrEmpty(PS.CertId))
+                attributes.Add(new ObjectAttribute(CKA.CKA_ID, PS.CertId));
+            List<ObjectHandle> objects = PS.TokenSession.FindAllObjects(attributes);
+            if (objects.Count == 0)
+                throw new ExceptionWithErrCode("XXX", String.Format("Certificate with label {0} and id {1} was not found", PS.CertLabel, PS.CertId));
+            if (objects.Count > 1)
+                throw new ExceptionWithErrCode("XXX", String.Format("More than one certificate with label {0} and id {1} was found", PS.CertLabel, PS.CertId));
+
+            List<CKA> desiredAttributes = new List<CKA>();
+            desiredAttributes.Add(CKA.CKA_VALUE);
+            return PS.TokenSession.GetAttributeValue(objects[0], desiredAttributes)[0].GetValueAsByteArray();
+        }
+
+        private static List<byte[]> GetAllCertificates()
+        {
+            string[] certfiles = System.IO.Directory.GetFiles(HSMAPI.AllTrustCertChainPath, "*.cer");
+            foreach (var f in certfiles)
+            {                
+                System.Security.Cryptography.X509Certificates.X509Certificate caCert = new System.Security.Cryptography.X509Certificates.X509Certificate();
+                caCert.Import(f);
+
+                PkcsUtils.AllTrustChainCertificates.Add(caCert.GetRawCertData());
+            }
+            return PkcsUtils.AllTrustChainCertificates;
+        }
+
+        public static byte[] GeneratePKCS7Signature(PKCSSession PS, byte[] dataHash, bool detached, X509Certificate signingCertificate, ICollection<X509Certificate> certPath, HashAlgorithm hashAlgo)
+        {
+            string HashOID;
+            OID.dictDigestOID.TryGetValue(hashAlgo.ToString(), out HashOID);
+
+            // digestAlgorithms
+            Asn1EncodableVector digestAlgorithms = new Asn1EncodableVector();
+            AlgorithmIdentifier sha256Identifier = new AlgorithmIdentifier(new DerObjectIdentifier(HashOID), null);
+            digestAlgorithms.Add(sha256Identifier);
+
+            // ContentInfo           
+            ContentInfo contentInfo = new ContentInfo(PkcsObjectIdentifiers.Data, detached ? null : new DerOctetString(dataHash));
+
+            // certificates                 
+            Asn1EncodableVector v = new Asn1EncodableVector();
+            foreach (X509Certificate cert3 in certPath)
+            {
+                v.Add(X509CertificateStructure.GetInstance(Asn1Object.FromByteArray(cert3.GetEncoded())));
+            }
+
+            // SignerInfo:            
+            // signedAttributes
+            Asn1EncodableVector signedAttributes = new Asn1EncodableVector();
+            // Content Type signed attribute
+            signedAttributes.Add(new Org.BouncyCastle.Asn1.Cms.Attribute(PkcsObjectIdentifiers.Pkcs9AtContentType,
+                new DerSet(PkcsObjectIdentifiers.Data)));
+            // Message Digest signed attribute
+            signedAttributes.Add(new Org.BouncyCastle.Asn1.Cms.Attribute(PkcsObjectIdentifiers.Pkcs9AtMessageDigest,
+                new DerSet(new DerOctetString(dataHash))));
+            //Signing Time signed attribute
+            signedAttributes.Add(new Org.BouncyCastle.Asn1.Cms.Attribute(PkcsObjectIdentifiers.Pkcs9AtSigningTime, //indicates the time at which the signature was performed
+                new DerSet(new Time(new DerUtcTime(DateTime.UtcNow)))));
+
+            DerSet signedAttrSet = new DerSet(signedAttributes);
+            byte[] digyToSign = CertUtils.ComputeDigest(CertUtils.GetHashGenerator(hashAlgo), signedAttrSet.GetDerEncoded());
+
+            // DigestInfo
+            byte[] digyToSignInfo = new DigestInfo(sha256Identifier, digyToSign).GetDerEncoded();
+
+
+            // Sign DigestInfo with token signing certificate
+            byte[] signature = null;
+            using (Mechanism mechanism = new Mechanism(CKM.CKM_RSA_PKCS))
+            {
+                signature = PS.TokenSession.Sign(mechanism, PS.PvtKeyHandle, digyToSignInfo);
+            }
+
+            SignerInfo signerInfo = new SignerInfo(
+                new SignerIdentifier(new IssuerAndSerialNumber(signingCertificate.IssuerDN, signingCertificate.SerialNumber)),
+                sha256Identifier,
+                signedAttrSet,
+                new AlgorithmIdentifier(PkcsObjectIdentifiers.RsaEncryption, null),
+                new DerOctetString(signature),
+                null);
+            Asn1EncodableVector v1 = new Asn1EncodableVector();
+            v1.Add(signerInfo.ToAsn1Object());
+
+            SignedData signedData = new SignedData(
+                new DerSet(digestAlgorithms),
+                contentInfo,
+                new BerSet(v),
+                null,
+                new DerSet(v1));
+
+            return new ContentInfo(PkcsObjectIdentifiers.SignedData, signedData).GetDerEncoded();
+        }
+
+    }
+}
