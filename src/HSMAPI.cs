@@ -13,9 +13,9 @@ namespace bridazo
             TxnResp resp = new TxnResp() { IsSuccess = true };
             try
             {
-                if (PkcsUtils.ProtectPKCS11 == null || PkcsUtils.ProtectPKCS11.Disposed)
+                if (PkcsUtils.ProtectPKCS11 == null || PkcsUtils.IsDisposed(PkcsUtils.ProtectPKCS11))
                 {
-                    PkcsUtils.ProtectPKCS11 = new Pkcs11(PkcsUtils.ProtectPKCS11Lib, AppType.MultiThreaded);
+                    PkcsUtils.ProtectPKCS11 = new Pkcs11InteropFactories().Pkcs11LibraryFactory.LoadPkcs11Library(new Pkcs11InteropFactories(), PkcsUtils.ProtectPKCS11Lib, AppType.MultiThreaded);
                 }
                 PKCSSession PS = PkcsUtils.GetCSCProfileSession(hsmProf, SessionId);
                 if (String.IsNullOrEmpty(HashAlgorithm))
@@ -49,16 +49,16 @@ namespace bridazo
             TxnResp resp = new TxnResp() { IsSuccess = true };
             try
             {
-                if (PkcsUtils.ProtectPKCS11 == null || PkcsUtils.ProtectPKCS11.Disposed)
+                if (PkcsUtils.ProtectPKCS11 == null || PkcsUtils.IsDisposed(PkcsUtils.ProtectPKCS11))
                 {
-                    PkcsUtils.ProtectPKCS11 = new Pkcs11(PkcsUtils.ProtectPKCS11Lib, AppType.MultiThreaded);
+                    PkcsUtils.ProtectPKCS11 = new Pkcs11InteropFactories().Pkcs11LibraryFactory.LoadPkcs11Library(new Pkcs11InteropFactories(), PkcsUtils.ProtectPKCS11Lib, AppType.MultiThreaded);
                 }
                 PKCSSession PS = PkcsUtils.GetCSCProfileSession(hsmProf, SessionId);
 
                 byte[] HashToSign = CertUtils.ComputeDigest(CertUtils.GetHashGenerator(HashAlgorithm.SHA256), DataToSign);
 
                 byte[] signature = null;
-                using (Mechanism mechanism = new Mechanism(CKM.CKM_SHA1_RSA_PKCS))
+                using (IMechanism mechanism = PS.TokenSession.Factories.MechanismFactory.Create(CKM.CKM_SHA1_RSA_PKCS))
                 {                    
                     signature = PS.TokenSession.Sign(mechanism, PS.PvtKeyHandle, HashToSign);
                 }
@@ -91,7 +91,7 @@ namespace bridazo
             {
                 if (PkcsUtils.ProtectPKCS11 == null)
                 {
-                    PkcsUtils.ProtectPKCS11 = new Pkcs11(PkcsUtils.ProtectPKCS11Lib, AppType.MultiThreaded);
+                    PkcsUtils.ProtectPKCS11 = new Pkcs11InteropFactories().Pkcs11LibraryFactory.LoadPkcs11Library(new Pkcs11InteropFactories(), PkcsUtils.ProtectPKCS11Lib, AppType.MultiThreaded);
                 }
                 PKCSSession PS = PkcsUtils.GetCSCProfileSession(hsp, "0");
                 byte[] pvtCert = Pkcs7SignGen.GetProfileCertificates(PS, hsp.ProfileName).SigningCert;

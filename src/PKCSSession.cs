@@ -4,9 +4,9 @@ namespace bridazo
 {
     public class PKCSSession
     {
-        public Session TokenSession { get; set; }
+        public ISession TokenSession { get; set; }
         public string CertLabel { get; set; }
         public string CertId { get; set; }
-        public ObjectHandle PvtKeyHandle { get; set; }
+        public IObjectHandle PvtKeyHandle { get; set; }
     }
 }

@@ -71,15 +71,15 @@ namespace bridazo
 
         private static byte[] GetSigningCertificate(PKCSSession PS)
         {
-            List<ObjectAttribute> attributes = new List<ObjectAttribute>();
-            attributes.Add(new ObjectAttribute(CKA.CKA_CLASS, CKO.CKO_CERTIFICATE));
-            attributes.Add(new ObjectAttribute(CKA.CKA_CERTIFICATE_TYPE, CKC.CKC_X_509));
+            List<IObjectAttribute> attributes = new List<IObjectAttribute>();
+            attributes.Add(PS.TokenSession.Factories.ObjectAttributeFactory.Create(CKA.CKA_CLASS, CKO.CKO_CERTIFICATE));
+            attributes.Add(PS.TokenSession.Factories.ObjectAttributeFactory.Create(CKA.CKA_CERTIFICATE_TYPE, CKC.CKC_X_509));
 
             if (!String.IsNullOrEmpty(PS.CertLabel))
-                attributes.Add(new ObjectAttribute(CKA.CKA_LABEL, PS.CertLabel));
+                attributes.Add(PS.TokenSession.Factories.ObjectAttributeFactory.Create(CKA.CKA_LABEL, PS.CertLabel));
             if (!String.IsNullOrEmpty(PS.CertId))
-                attributes.Add(new ObjectAttribute(CKA.CKA_ID, PS.CertId));
-            List<ObjectHandle> objects = PS.TokenSession.FindAllObjects(attributes);
+                attributes.Add(PS.TokenSession.Factories.ObjectAttributeFactory.Create(CKA.CKA_ID, PS.CertId));
+            List<IObjectHandle> objects = PS.TokenSession.FindAllObjects(attributes);
             if (objects.Count == 0)
                 throw new ExceptionWithErrCode("XXX", String.Format("Certificate with label {0} and id {1} was not found", PS.CertLabel, PS.CertId));
             if (objects.Count > 1)
@@ -145,7 +145,7 @@ namespace bridazo
 
             // Sign DigestInfo with token signing certificate
             byte[] signature = null;
-            using (Mechanism mechanism = new Mechanism(CKM.CKM_RSA_PKCS))
+            using (IMechanism mechanism = PS.TokenSession.Factories.MechanismFactory.Create(CKM.CKM_RSA_PKCS))
             {
                 signature = PS.TokenSession.Sign(mechanism, PS.PvtKeyHandle, digyToSignInfo);
             }

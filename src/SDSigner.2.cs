@@ -1,7 +1,4 @@
 using Newtonsoft.Json;
-using bridazo.DigiSignerUsb;
-using bridazo.DigiSignerUsb.Ramkey;
-using bridazo.utility;
 using Syncfusion.Pdf;
 using Syncfusion.Pdf.Graphics;
 using Syncfusion.Pdf.Interactive;

@@ -1,8 +1,6 @@
 namespace bridazo
 {
     using RestSharp;
-    using sd.client.exceptionLog;
-    using sd.client.logmanager;
     using System;
     using System.IO;
     using System.Linq;
@@ -14,10 +12,7 @@ namespace bridazo
     using Syncfusion.Pdf.Interactive;
     using Syncfusion.Pdf.Parsing;
     using Syncfusion.Pdf.Security;
-    using Syncfusion.Pdf.Xmp;
-    using sd.client.apiCommon;
     using Syncfusion.Pdf.Graphics;
-    using Syncfusion.Pdf.Grid;
 
     public partial class SDSigner
     {
@@ -129,7 +124,7 @@ namespace bridazo
                     case SignatureSources.HSM:
                         try
                         {
-                            TxnResp profileCertResp = sd.client.apiCommon.HSMAPI.GetProfileCert(signatureSetting.HsmSetting);
+                            TxnResp profileCertResp = HSMAPI.GetProfileCert(signatureSetting.HsmSetting);
                             if (profileCertResp.IsSuccess)
                             {
                                 // The HSM profile call returns the certificate as Base64 text in
@@ -473,7 +468,7 @@ namespace bridazo
                     case SignatureSources.HSM:
                         try
                         {
-                            TxnResp profileCertResp = sd.client.apiCommon.HSMAPI.GetProfileCert(signatureSetting.HsmSetting);
+                            TxnResp profileCertResp = HSMAPI.GetProfileCert(signatureSetting.HsmSetting);
                             if (profileCertResp.IsSuccess)
                             {
                                 Byte[] signCert = System.Convert.FromBase64String(profileCertResp.TxnOutcome);
@@ -637,7 +632,7 @@ namespace bridazo
             // Compute SHA256 hash of the data.
             byte[] byteData = ars.Data;
             byte[] hash = SHA256.Create().ComputeHash(byteData);
-            TxnResp hsmResp = sd.client.apiCommon.HSMAPI.Sign(hsmProfile, hash, _ThreadId.ToString(), "");
+            TxnResp hsmResp = HSMAPI.Sign(hsmProfile, hash, _ThreadId.ToString(), "");
             if (hsmResp.IsSuccess)
             {
                 ars.SignedData = System.Convert.FromBase64String(hsmResp.TxnOutcome);

@@ -232,9 +232,9 @@ namespace bridazo
                     // non-ASCII byte becomes '?' in both the signed content and the returned file.
                     objICEJson = JsonConvert.DeserializeObject<ICEGATEJosn>(Encoding.ASCII.GetString(InputFile));
 
-                    if (ContetnToSign == ContentToSignTypes.ltrRaw)
+                    if (ContetnToSign == ContentToSignTypes.headerField)
                     {
-                        // For ltrRaw the signed bytes are the re-serialized, indented form of the
+                        // For headerField the signed bytes are the re-serialized, indented form of the
                         // parsed object, not the original input, so the verifier must rebuild the
                         // same indented text for the signature to match; any change to the model
                         // or formatting changes the signed bytes.

@@ -12,7 +12,6 @@ using System.Security.Cryptography.X509Certificates;
 using Newtonsoft.Json;
 using System.Reflection;
 using System.Net.Sockets;
-using Syncfusion.Pdf.Graphics.Fonts;
 
 namespace bridazo
 {
@@ -378,13 +377,13 @@ namespace bridazo
                             {
                                 sd.SignatureValidationInfo.RevocationDetails = new SignatureValidationResult.RevocationDtls();
                                 sd.SignatureValidationInfo.RevocationDetails.IsRevokedCRL = psvr.RevocationResult.IsRevokedCRL;
-                                sd.SignatureValidationInfo.RevocationDetails.OcspRevocationStatus = psvr.RevocationResult.OcspRevocationStatus;
+                                sd.SignatureValidationInfo.RevocationDetails.OcspRevocationStatus = (RevocationStatusTypes)psvr.RevocationResult.OcspRevocationStatus;
                             }
 
                             sd.SignatureValidationInfo.SignatureAlgorithm = psvr.SignatureAlgorithm;
                             sd.SignatureValidationInfo.SignatureFieldName = psvr.SignatureName;
-                            sd.SignatureValidationInfo.SignatureStatus = psvr.SignatureStatus;
-                            sd.SignatureValidationInfo.CryptographicStandard = psvr.CryptographicStandard;
+                            sd.SignatureValidationInfo.SignatureStatus = (SignatureStatusType)psvr.SignatureStatus;
+                            sd.SignatureValidationInfo.CryptographicStandard = (CryptographicStandardType)psvr.CryptographicStandard;
 
                             if (psvr.TimeStampInformation != null)
                             {
