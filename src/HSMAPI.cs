@@ -89,7 +89,7 @@ namespace bridazo
             TxnResp resp = new TxnResp() { IsSuccess = true };
             try
             {
-                if (PkcsUtils.ProtectPKCS11 == null)
+                if (PkcsUtils.ProtectPKCS11 == null || PkcsUtils.IsDisposed(PkcsUtils.ProtectPKCS11))
                 {
                     PkcsUtils.ProtectPKCS11 = new Pkcs11InteropFactories().Pkcs11LibraryFactory.LoadPkcs11Library(new Pkcs11InteropFactories(), PkcsUtils.ProtectPKCS11Lib, AppType.MultiThreaded);
                 }

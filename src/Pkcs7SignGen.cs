@@ -95,8 +95,7 @@ namespace bridazo
             string[] certfiles = System.IO.Directory.GetFiles(HSMAPI.AllTrustCertChainPath, "*.cer");
             foreach (var f in certfiles)
             {                
-                System.Security.Cryptography.X509Certificates.X509Certificate caCert = new System.Security.Cryptography.X509Certificates.X509Certificate();
-                caCert.Import(f);
+                System.Security.Cryptography.X509Certificates.X509Certificate caCert = new System.Security.Cryptography.X509Certificates.X509Certificate(f);
 
                 PkcsUtils.AllTrustChainCertificates.Add(caCert.GetRawCertData());
             }
