@@ -260,16 +260,13 @@ namespace bridazo
                 switch (profSignatureSetting.SignatureSource)
                 {
                     case SignatureSources.API:
-                        // Both template types listed here use the ICEGATE-specific signers for
-                        // pfx, token and HSM, but for API they use the general signer; any other
-                        // template type takes the opposite branch.
                         if (TemplateType == TemplateTypes.icegatejson || TemplateType == TemplateTypes.icegateTextOrXml)
                         {
-                            CMSSignedData = SignDataUsingAPI(ContentToSign);
+                            CMSSignedData = SignIcegateDataUsingAPI(ContentToSign);
                         }
                         else
                         {
-                            CMSSignedData = SignIcegateDataUsingAPI(ContentToSign);
+                            CMSSignedData = SignDataUsingAPI(ContentToSign);
                         }
                         break;
                     case SignatureSources.pfx:
