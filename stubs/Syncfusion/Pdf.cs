@@ -1031,7 +1031,14 @@ namespace Syncfusion.Pdf.Security
             byte[] data;
             using (var range = new MemoryStream())
             {
-                sap.RangeStream.CopyTo(range);
+                // The range stream reports its end as -1, as Java streams do, so it is read by hand.
+                Stream source = sap.RangeStream;
+                byte[] buffer = new byte[8192];
+                int n;
+                while ((n = source.Read(buffer, 0, buffer.Length)) > 0)
+                {
+                    range.Write(buffer, 0, n);
+                }
                 data = range.ToArray();
             }
             var args = new PdfSignatureEventArgs { Data = data };
