@@ -22,10 +22,10 @@ namespace bridazo.Tests
         public Org.BouncyCastle.X509.X509Certificate BcCertificate;
 
         private static readonly SecureRandom Random = new SecureRandom();
-        private static TestCert root;
+        private static readonly Lazy<TestCert> root = new Lazy<TestCert>(() => Create("CN=BridaZo Test Root CA, O=BridaZo Test, C=IN", DateTime.UtcNow.AddYears(-1), DateTime.UtcNow.AddYears(5), null));
 
-        /// <summary>The root CA that issues every other test certificate.</summary>
-        public static TestCert Root => root ?? (root = Create("CN=BridaZo Test Root CA, O=BridaZo Test, C=IN", DateTime.UtcNow.AddYears(-1), DateTime.UtcNow.AddYears(5), null));
+        /// <summary>The root CA that issues every other test certificate (one for the whole run).</summary>
+        public static TestCert Root => root.Value;
 
         /// <summary>A signing certificate issued by Root.</summary>
         public static TestCert Issue(string subject, DateTime notBefore, DateTime notAfter) => Create(subject, notBefore, notAfter, Root);
