@@ -146,7 +146,6 @@ namespace Syncfusion.Pdf.Parsing
         private readonly PdfLoadedPageCollection pages = new PdfLoadedPageCollection();
         private PdfLoadedForm form;
         private readonly PdfSecurity security = new PdfSecurity();
-        private readonly bool hasSignatures;
         internal readonly List<PdfSignature> NewSignatures = new List<PdfSignature>();
 
         public PdfLoadedDocument(byte[] file) : this(file, "", false) { }
@@ -189,7 +188,6 @@ namespace Syncfusion.Pdf.Parsing
                 });
             }
             it.AcroFields fields = reader.AcroFields;
-            hasSignatures = fields.GetSignatureNames().Count > 0;
             if (reader.Catalog.Get(it.PdfName.Acroform) != null || fields.Fields.Count > 0)
             {
                 form = new PdfLoadedForm(this, reader);
@@ -1145,7 +1143,8 @@ namespace Syncfusion.Pdf.Security
                 {
                     result.SignatureValidationErrors.Add(new PdfSignatureValidationException("The signature does not match the signed bytes."));
                 }
-                result.IsDocumentModified = !fields.SignatureCoversWholeDocument(name) && !result.signedBytesVerify;
+                // Modified: the signed bytes changed, or revisions were added after this signature.
+                result.IsDocumentModified = !result.signedBytesVerify || !fields.SignatureCoversWholeDocument(name);
                 if (!pkcs7.SigningCertificate.IsValid(pkcs7.SignDate.ToUniversalTime()))
                 {
                     result.SignatureValidationErrors.Add(new PdfSignatureValidationException("The signer's certificate was not valid at the signing time."));
