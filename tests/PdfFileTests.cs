@@ -82,6 +82,92 @@ namespace bridazo.Tests
             Assert.Contains(gstates.Keys.Select(k => gstates.GetAsDict(k).GetAsNumber(new PdfName("ca"))?.FloatValue), v => v == 0.2f);
         }
 
+        private static TextAnnotationSetting Note(AnnotationOnPageType mode, float x = 50, float y = 100, float width = 200, float height = 40) => new TextAnnotationSetting
+        {
+            AnnotationOnPageNo = mode, CustomPageNos = "4, 2", AnnotationText = "Checked", AuthorName = "Asha Rao", Subject = "Review",
+            Rectangle_XPosition = x, Rectangle_YPosition = y, Rectangle_Width = width, Rectangle_Height = height,
+        };
+
+        private static List<PdfDictionary> Annots(byte[] pdf, int page)
+        {
+            PdfArray annots = TestPdf.Reader(pdf).GetPageN(page).GetAsArray(PdfName.Annots);
+            return Enumerable.Range(0, annots?.Size ?? 0).Select(i => annots.GetAsDict(i)).ToList();
+        }
+
+        [Fact]
+        public void AddsAFreeTextAnnotationCarryingTheSettings()
+        {
+            TextAnnotationSetting note = Note(AnnotationOnPageType.FirstPage);
+            note.Foreground = Color.Red; note.Background = Color.Yellow; note.BorderColor = Color.Blue;
+            note.BorderWidth = 2; note.Opacity = 0.5f; note.TextFontSize = 12; note.ModifiedDate = new DateTime(2024, 5, 6, 7, 8, 9);
+            TxnRespWithFile resp = signer.AddTextAnnotationToPDF(threePages, new List<TextAnnotationSetting> { note });
+            Assert.True(resp.IsSuccess, resp.TxnOutcome);
+
+            PdfDictionary a = Assert.Single(Annots(resp.SignedFile, 1));
+            Assert.Empty(Annots(resp.SignedFile, 2));
+            Assert.Equal(PdfName.Freetext, a.GetAsName(PdfName.Subtype));
+            Assert.StartsWith("SDAnnotation-", a.GetAsString(PdfName.Nm).ToUnicodeString());
+            Assert.Equal(new[] { "Checked", "Asha Rao", "Review" }, new[] { PdfName.Contents, PdfName.T, new PdfName("Subj") }.Select(n => a.GetAsString(n).ToUnicodeString()));
+            Assert.EndsWith(" 12 Tf 1 0 0 rg", a.GetAsString(PdfName.Da).ToUnicodeString());
+            Assert.Equal(new[] { 1f, 1f, 0f }, a.GetAsArray(PdfName.C).ArrayList.Select(n => ((PdfNumber)n).FloatValue));
+            Assert.Equal(2f, a.GetAsDict(PdfName.Bs).GetAsNumber(PdfName.W).FloatValue);
+            Assert.Equal(4 | 128, a.GetAsNumber(PdfName.F).IntValue);
+            Assert.Equal(0.5f, a.GetAsNumber(new PdfName("CA")).FloatValue);
+            Assert.Equal(0, a.GetAsNumber(PdfName.Rotate).IntValue);
+            Assert.StartsWith("D:20240506070809", a.GetAsString(PdfName.M).ToUnicodeString());
+            Assert.True(a.GetAsDict(PdfName.Ap).Get(PdfName.N).IsIndirect());
+            // 50,100 (top-left) 200x40 on the 595x842 page.
+            Assert.Equal(new[] { 50f, 702f, 250f, 742f }, a.GetAsArray(PdfName.Rect).ArrayList.Select(n => ((PdfNumber)n).FloatValue));
+        }
+
+        [Fact]
+        public void AnnotationsWithoutSettingsHandBackTheInput()
+        {
+            foreach (List<TextAnnotationSetting> settings in new[] { null, new List<TextAnnotationSetting>() })
+            {
+                TxnRespWithFile resp = signer.AddTextAnnotationToPDF(threePages, settings);
+                Assert.False(resp.IsSuccess);
+                Assert.Equal("Annotation Setting Not Provided.", resp.TxnOutcome);
+                Assert.Same(threePages, resp.SignedFile);
+            }
+        }
+
+        [Theory]
+        [InlineData(AnnotationOnPageType.FirstPage, "10000")]
+        [InlineData(AnnotationOnPageType.LastPage, "00001")]
+        [InlineData(AnnotationOnPageType.AllPages, "11111")]
+        [InlineData(AnnotationOnPageType.CustomPageNumber, "01010")]
+        [InlineData(AnnotationOnPageType.OddPages, "10101")]
+        [InlineData(AnnotationOnPageType.EvenPages, "01010")]
+        [InlineData(AnnotationOnPageType.FirstAndLastPage, "10001")]
+        public void EachPageModeAnnotatesItsPages(AnnotationOnPageType mode, string perPage)
+        {
+            // ModifiedDate is left unset (DateTime.MinValue), as a caller may leave it.
+            TxnRespWithFile resp = signer.AddTextAnnotationToPDF(TestPdf.Create("one", "two", "three", "four", "five"), new List<TextAnnotationSetting> { Note(mode) });
+            Assert.True(resp.IsSuccess, resp.TxnOutcome);
+            List<PdfDictionary>[] pages = Enumerable.Range(1, 5).Select(p => Annots(resp.SignedFile, p)).ToArray();
+            Assert.Equal(perPage, string.Concat(pages.Select(p => p.Count)));
+            Assert.All(pages.SelectMany(p => p), a => Assert.Equal("Checked", a.GetAsString(PdfName.Contents).ToUnicodeString()));
+        }
+
+        [Fact]
+        public void AutoRotationTurnsTallBoxesByTheirHalfOfThePage_AndOffKeepsTheAngle()
+        {
+            TextAnnotationSetting fixedAngle = Note(AnnotationOnPageType.FirstPage, 20, 100, 30, 200);
+            fixedAngle.AutoRotate = false;
+            fixedAngle.RotationAngle = PdfAnnotationRotateAngle.RotateAngle180;
+            var settings = new List<TextAnnotationSetting>
+            {
+                Note(AnnotationOnPageType.FirstPage, 20, 100, 30, 200),
+                Note(AnnotationOnPageType.FirstPage, 550, 100, 30, 200),
+                Note(AnnotationOnPageType.FirstPage, 500, 100, 60, 30),
+                fixedAngle,
+            };
+            TxnRespWithFile resp = signer.AddTextAnnotationToPDF(threePages, settings);
+            Assert.True(resp.IsSuccess, resp.TxnOutcome);
+            Assert.Equal(new[] { 90, 270, 0, 180 }, Annots(resp.SignedFile, 1).Select(a => a.GetAsNumber(PdfName.Rotate).IntValue));
+        }
+
         private static byte[] Png(int width, int height)
         {
             using (var bitmap = new Bitmap(width, height))
