@@ -237,6 +237,13 @@ namespace bridazo.Tests
         }
 
         [Fact]
+        public void SignPDFDocument_WithApiSource_SignsTheFirstPage_AndLowersTheBalance()
+        {
+            PdfSourceTests.AssertSignsFirstPage(new SignatureSetting { SignatureSource = SignatureSources.API, SigningApiSetting = Session() }, "API Signer");
+            Assert.Equal(9, service.ApiBalance);
+        }
+
+        [Fact]
         public void SignIcegateFile_WithApiSource_AppendsTheIcegateSignature()
         {
             byte[] input = Encoding.ASCII.GetBytes("<BE><No>1001</No></BE>");

@@ -1015,7 +1015,8 @@ namespace Syncfusion.Pdf.Security
             }
             var dictionary = new it.PdfSignature(it.PdfName.AdobePpklite, it.PdfName.AdbePkcs7Detached);
             dictionary.Put(it.PdfName.M, new it.PdfDate(signedDate));
-            dictionary.Put(it.PdfName.Name, new it.PdfString(certificate.SubjectName, it.PdfObject.TEXT_UNICODE));
+            // With no certificate (the signature comes from a ComputeHash handler) the signer is named by the PKCS#7 alone.
+            if (certificate != null) dictionary.Put(it.PdfName.Name, new it.PdfString(certificate.SubjectName, it.PdfObject.TEXT_UNICODE));
             if (!string.IsNullOrEmpty(Reason)) dictionary.Put(it.PdfName.Reason, new it.PdfString(Reason, it.PdfObject.TEXT_UNICODE));
             if (!string.IsNullOrEmpty(LocationInfo)) dictionary.Put(it.PdfName.Location, new it.PdfString(LocationInfo, it.PdfObject.TEXT_UNICODE));
             if (!string.IsNullOrEmpty(ContactInfo)) dictionary.Put(it.PdfName.Contactinfo, new it.PdfString(ContactInfo, it.PdfObject.TEXT_UNICODE));
