@@ -116,7 +116,7 @@ namespace bridazo
                             {
                                 sbIds.Append(arrEmailIds[recCnt]).Append(";");
                             }
-                            if (!string.IsNullOrEmpty(arrEmailIds[recCnt]))
+                            else if (!string.IsNullOrEmpty(arrEmailIds[recCnt]))
                             {
                                 mail.To.Add(arrEmailIds[recCnt]);
                             }
@@ -140,7 +140,7 @@ namespace bridazo
                             {
                                 sbIds.Append(arrEmailIds[ccCnt]).Append(";");
                             }
-                            if (!string.IsNullOrEmpty(arrEmailIds[ccCnt]))
+                            else if (!string.IsNullOrEmpty(arrEmailIds[ccCnt]))
                             {
                                 mail.CC.Add(arrEmailIds[ccCnt]);
                             }
@@ -164,7 +164,7 @@ namespace bridazo
                             {
                                 sbIds.Append(arrEmailIds[bccCnt]).Append(";");
                             }
-                            if (!string.IsNullOrEmpty(arrEmailIds[bccCnt]))
+                            else if (!string.IsNullOrEmpty(arrEmailIds[bccCnt]))
                             {
                                 mail.Bcc.Add(arrEmailIds[bccCnt]);
                             }
