@@ -12,6 +12,7 @@ using Xunit;
 namespace bridazo.Tests
 {
     /// <summary>SignOtherFile and SignIcegateFile with a pfx and with the USB token (the current user's store).</summary>
+    [Collection("USB token store")]
     public class OtherFileSigningTests : IDisposable
     {
         private const string Signatory = "OtherFiles Token Signer";

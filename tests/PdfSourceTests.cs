@@ -5,6 +5,7 @@ using Xunit;
 namespace bridazo.Tests
 {
     /// <summary>SignPDFDocument with the USB token and the HSM as the signature source (the API source is in ApiTests).</summary>
+    [Collection("USB token store")]
     public class PdfSourceTests
     {
         /// <summary>Signs a small PDF on its first page and checks the one signature read back: valid, by the signer, on page 1.</summary>
