@@ -104,6 +104,31 @@ namespace bridazo
 
         public static byte[] GeneratePKCS7Signature(PKCSSession PS, byte[] dataHash, bool detached, X509Certificate signingCertificate, ICollection<X509Certificate> certPath, HashAlgorithm hashAlgo)
         {
+            return BuildPKCS7Signature(dataHash, detached, signingCertificate, certPath, hashAlgo, (signedAttrSet, sha256Identifier) =>
+            {
+                byte[] digyToSign = CertUtils.ComputeDigest(CertUtils.GetHashGenerator(hashAlgo), signedAttrSet.GetDerEncoded());
+
+                // DigestInfo
+                byte[] digyToSignInfo = new DigestInfo(sha256Identifier, digyToSign).GetDerEncoded();
+
+
+                // Sign DigestInfo with token signing certificate
+                byte[] signature = null;
+                using (IMechanism mechanism = PS.TokenSession.Factories.MechanismFactory.Create(CKM.CKM_RSA_PKCS))
+                {
+                    signature = PS.TokenSession.Sign(mechanism, PS.PvtKeyHandle, digyToSignInfo);
+                }
+                return signature;
+            });
+        }
+
+        /// <summary>
+        /// A PKCS#7 SignedData over the hash, with content type, message digest and signing time as
+        /// signed attributes and the certificate path; sign makes the RSA signature of the signed
+        /// attributes (given with the digest algorithm).
+        /// </summary>
+        internal static byte[] BuildPKCS7Signature(byte[] dataHash, bool detached, X509Certificate signingCertificate, ICollection<X509Certificate> certPath, HashAlgorithm hashAlgo, Func<DerSet, AlgorithmIdentifier, byte[]> sign)
+        {
             string HashOID;
             OID.dictDigestOID.TryGetValue(hashAlgo.ToString(), out HashOID);
 
@@ -136,18 +161,7 @@ namespace bridazo
                 new DerSet(new Time(new DerUtcTime(DateTime.UtcNow)))));
 
             DerSet signedAttrSet = new DerSet(signedAttributes);
-            byte[] digyToSign = CertUtils.ComputeDigest(CertUtils.GetHashGenerator(hashAlgo), signedAttrSet.GetDerEncoded());
-
-            // DigestInfo
-            byte[] digyToSignInfo = new DigestInfo(sha256Identifier, digyToSign).GetDerEncoded();
-
-
-            // Sign DigestInfo with token signing certificate
-            byte[] signature = null;
-            using (IMechanism mechanism = PS.TokenSession.Factories.MechanismFactory.Create(CKM.CKM_RSA_PKCS))
-            {
-                signature = PS.TokenSession.Sign(mechanism, PS.PvtKeyHandle, digyToSignInfo);
-            }
+            byte[] signature = sign(signedAttrSet, sha256Identifier);
 
             SignerInfo signerInfo = new SignerInfo(
                 new SignerIdentifier(new IssuerAndSerialNumber(signingCertificate.IssuerDN, signingCertificate.SerialNumber)),
