@@ -297,7 +297,7 @@ namespace Syncfusion.Pdf.Parsing
             {
                 current = RebuildPages();
             }
-            bool stamp = security.Changed || NewSignatures.Count > 0 || pages.Items.Any(p => p.HasChanges) || pages.StructureChanged;
+            bool stamp = security.Changed || NewSignatures.Count > 0 || pages.Items.Any(p => p.HasChanges);
             if (stamp)
             {
                 // The first pass applies the page drawing, annotations, security and the first signature.
