@@ -23,7 +23,6 @@ namespace bridazo.Tests
 
         public UsbTokenStore(string subject, DateTime? notAfter = null)
         {
-            Cert = TestCert.Issue(subject, DateTime.UtcNow.AddDays(-2), notAfter ?? DateTime.UtcNow.AddYears(1));
             lock (Gate)
             {
                 if (users++ == 0)
@@ -34,20 +33,39 @@ namespace bridazo.Tests
                         + "\n-----END CERTIFICATE-----\n");
                 }
             }
-            string container;
-            using (var sha = SHA256.Create())
-                container = BitConverter.ToString(sha.ComputeHash(Cert.BcCertificate.GetTbsCertificate())).Replace("-", "");
-            key = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = container });
-            key.ImportParameters(((RSA)Cert.Certificate.PrivateKey).ExportParameters(true));
-            key.PersistKeyInCsp = true;
-            Open(StoreName.My, s => s.Add(new X509Certificate2(Cert.Certificate.RawData)));
+            // Mono hands a store certificate's key on to BoringSSL, which loses the private part of
+            // some keys (about one in twenty): the store then shows no key, so another is issued.
+            bool hasKey = false;
+            while (!hasKey)
+            {
+                Cert = TestCert.Issue(subject, DateTime.UtcNow.AddDays(-2), notAfter ?? DateTime.UtcNow.AddYears(1));
+                string container;
+                using (var sha = SHA256.Create())
+                    container = BitConverter.ToString(sha.ComputeHash(Cert.BcCertificate.GetTbsCertificate())).Replace("-", "");
+                key = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = container });
+                key.ImportParameters(((RSA)Cert.Certificate.PrivateKey).ExportParameters(true));
+                key.PersistKeyInCsp = true;
+                Open(StoreName.My, s => s.Add(new X509Certificate2(Cert.Certificate.RawData)));
+                Open(StoreName.My, s =>
+                {
+                    X509Certificate2Collection found = s.Certificates.Find(X509FindType.FindByThumbprint, Cert.Certificate.Thumbprint, false);
+                    hasKey = found.Count == 1 && found[0].HasPrivateKey;
+                });
+                if (!hasKey)
+                    Remove();
+            }
         }
 
-        public void Dispose()
+        private void Remove()
         {
             Open(StoreName.My, s => s.Remove(new X509Certificate2(Cert.Certificate.RawData)));
             key.PersistKeyInCsp = false;
             key.Clear();
+        }
+
+        public void Dispose()
+        {
+            Remove();
             lock (Gate)
             {
                 if (--users == 0)
