@@ -230,10 +230,6 @@ namespace bridazo
                                 TxnRes.TxnOutcome = Logger.ErrorMsg(ex);
                                 return TxnRes;
                             }
-                            // The profile is stored on the instance so the ComputeHash handler
-                            // attached below can reach the signing service while the document is
-                            // being saved.
-                            apiProfileInfo = signatureSetting.SigningApiSetting;
                             break;
                         case SignatureSources.HSM:
                             try
@@ -254,9 +250,6 @@ namespace bridazo
                                 TxnRes.TxnOutcome = Logger.ErrorMsg(ex);
                                 return TxnRes;
                             }
-                            // As with the API profile, the HSM profile is kept on the instance for
-                            // the ComputeHash handler.
-                            hsmProfile = signatureSetting.HsmSetting;
                             break;
                         case SignatureSources.pfx:
                             if (signatureSetting.PfxDetails == null)
@@ -293,10 +286,6 @@ namespace bridazo
                             {
                                 signatureSetting.CacheCertificate = SelectX509CertificateFromUSBToken(signatureSetting.UsbTokenSetting?.SignatoryName, signatureSetting.UsbTokenSetting?.CertificateThumbprint);
                             }
-                            // The token certificate and its lower-cased thumbprint are kept on the
-                            // instance so the PKCS#7 hash handler can find the matching private
-                            // key.
-                            USBCert = signatureSetting.CacheCertificate;
                             break;
                         case SignatureSources.ClientUSB:
                             TxnRes.TxnOutcome = "Signature Source ClientUSB is not supported in Library. You can use Signature Source as USBToken";
@@ -326,6 +315,9 @@ namespace bridazo
                 switch (signatureSetting.SignatureSource)
                 {
                     case SignatureSources.USBToken:
+                        // The token certificate and its lower-cased thumbprint are kept on the
+                        // instance so the PKCS#7 hash handler can find the matching private key.
+                        USBCert = signatureSetting.CacheCertificate;
                         CertThumbprint = signatureSetting.CacheCertificate.Thumbprint.ToLower();
                         // Handlers for USBToken, API and HSM run during Save, when the byte-range
                         // digest is known; the external signature they produce is embedded then,
@@ -333,9 +325,13 @@ namespace bridazo
                         signature.ComputeHash += new PdfSignatureEventHandler(ComputePdfHashAndSignUsingPkcs7);
                         break;
                     case SignatureSources.API:
+                        // The profile is stored on the instance so the handler can reach the
+                        // signing service while the document is being saved.
+                        apiProfileInfo = signatureSetting.SigningApiSetting;
                         signature.ComputeHash += new PdfSignatureEventHandler(ComputePdfHashAndSignUsingAPI);
                         break;
                     case SignatureSources.HSM:
+                        hsmProfile = signatureSetting.HsmSetting;
                         signature.ComputeHash += new PdfSignatureEventHandler(ComputePdfHashAndSignUsingHSM);
                         break;
                 }

@@ -6,7 +6,7 @@ namespace bridazo
 {
     public static class HSMAPI
     {
-        public static string AllTrustCertChainPath { get; set; } = AppDomain.CurrentDomain.BaseDirectory + "\\CertChain";
+        public static string AllTrustCertChainPath { get; set; } = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CertChain");
 
         public static TxnResp Sign(HSMProfile hsmProf, byte[] HashToSign, string SessionId, string HashAlgorithm)
         {

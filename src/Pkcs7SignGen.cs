@@ -108,8 +108,8 @@ namespace bridazo
             {
                 byte[] digyToSign = CertUtils.ComputeDigest(CertUtils.GetHashGenerator(hashAlgo), signedAttrSet.GetDerEncoded());
 
-                // DigestInfo
-                byte[] digyToSignInfo = new DigestInfo(sha256Identifier, digyToSign).GetDerEncoded();
+                // DigestInfo, its AlgorithmIdentifier with NULL parameters (PKCS#1 v1.5)
+                byte[] digyToSignInfo = new DigestInfo(new AlgorithmIdentifier(sha256Identifier.Algorithm, DerNull.Instance), digyToSign).GetDerEncoded();
 
 
                 // Sign DigestInfo with token signing certificate

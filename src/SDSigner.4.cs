@@ -115,10 +115,6 @@ namespace bridazo
                             txnResp.TxnOutcome = Logger.ErrorMsg(ex);
                             return txnResp;
                         }
-                        // apiProfileInfo is an instance field read by
-                        // ComputePdfHashAndSignUsingAPI when the document is saved. It is only
-                        // assigned on the first, uncached call.
-                        apiProfileInfo = signatureSetting.SigningApiSetting;
                         break;
 
                     case SignatureSources.HSM:
@@ -143,8 +139,6 @@ namespace bridazo
                             txnResp.TxnOutcome = Logger.ErrorMsg(ex);
                             return txnResp;
                         }
-                        // hsmProfile is read later by ComputePdfHashAndSignUsingHSM.
-                        hsmProfile = signatureSetting.HsmSetting;
                         break;
 
                     case SignatureSources.pfx:
@@ -184,9 +178,6 @@ namespace bridazo
                         {
                             signatureSetting.CacheCertificate = SelectX509CertificateFromUSBToken(signatureSetting.UsbTokenSetting?.SignatoryName, signatureSetting.UsbTokenSetting?.CertificateThumbprint);
                         }
-                        // USBCert is the certificate that ComputePdfHashAndSignUsingPkcs7 signs
-                        // with when the document is saved.
-                        USBCert = signatureSetting.CacheCertificate;
                         break;
 
                     case SignatureSources.ClientUSB:
@@ -227,14 +218,17 @@ namespace bridazo
                     case SignatureSources.USBToken:
                         // The thumbprint is stored in lower case.
                         CertThumbprint = signatureSetting.CacheCertificate.Thumbprint.ToLower();
+                        USBCert = signatureSetting.CacheCertificate;
                         signature.ComputeHash += new PdfSignatureEventHandler(ComputePdfHashAndSignUsingPkcs7);
                         break;
 
                     case SignatureSources.API:
+                        apiProfileInfo = signatureSetting.SigningApiSetting;
                         signature.ComputeHash += new PdfSignatureEventHandler(ComputePdfHashAndSignUsingAPI);
                         break;
 
                     case SignatureSources.HSM:
+                        hsmProfile = signatureSetting.HsmSetting;
                         signature.ComputeHash += new PdfSignatureEventHandler(ComputePdfHashAndSignUsingHSM);
                         break;
                 }
@@ -436,8 +430,7 @@ namespace bridazo
 
             var SignatoryName = "";
             PdfSignature signature = null;
-            // As in SignPDFPage, a cached certificate skips the lookup. The fields read by the
-            // handlers are only set on the first call.
+            // As in SignPDFPage, a cached certificate skips the lookup.
             if (signatureSetting.CacheCertificate == null)
             {
                 switch (signatureSetting.SignatureSource)
@@ -462,7 +455,6 @@ namespace bridazo
                             txnResp.TxnOutcome = Logger.ErrorMsg(ex);
                             return txnResp;
                         }
-                        apiProfileInfo = signatureSetting.SigningApiSetting;
                         break;
 
                     case SignatureSources.HSM:
@@ -485,7 +477,6 @@ namespace bridazo
                             txnResp.TxnOutcome = Logger.ErrorMsg(ex);
                             return txnResp;
                         }
-                        hsmProfile = signatureSetting.HsmSetting;
                         break;
 
                     case SignatureSources.pfx:
@@ -519,7 +510,6 @@ namespace bridazo
                         {
                             signatureSetting.CacheCertificate = SelectX509CertificateFromUSBToken(signatureSetting.UsbTokenSetting?.SignatoryName, signatureSetting.UsbTokenSetting?.CertificateThumbprint);
                         }
-                        USBCert = signatureSetting.CacheCertificate;
                         break;
 
                     case SignatureSources.ClientUSB:
@@ -546,14 +536,17 @@ namespace bridazo
                 {
                     case SignatureSources.USBToken:
                         CertThumbprint = signatureSetting.CacheCertificate.Thumbprint.ToLower();
+                        USBCert = signatureSetting.CacheCertificate;
                         signature.ComputeHash += new PdfSignatureEventHandler(ComputePdfHashAndSignUsingPkcs7);
                         break;
 
                     case SignatureSources.API:
+                        apiProfileInfo = signatureSetting.SigningApiSetting;
                         signature.ComputeHash += new PdfSignatureEventHandler(ComputePdfHashAndSignUsingAPI);
                         break;
 
                     case SignatureSources.HSM:
+                        hsmProfile = signatureSetting.HsmSetting;
                         signature.ComputeHash += new PdfSignatureEventHandler(ComputePdfHashAndSignUsingHSM);
                         break;
                 }

@@ -240,7 +240,7 @@ namespace bridazo.Tests
         public void SignPDFDocument_WithApiSource_SignsTheFirstPage_AndLowersTheBalance()
         {
             PdfSourceTests.AssertSignsFirstPage(new SignatureSetting { SignatureSource = SignatureSources.API, SigningApiSetting = Session() }, "API Signer");
-            Assert.Equal(9, service.ApiBalance);
+            Assert.Equal(8, service.ApiBalance);
         }
 
         [Fact]

@@ -16,7 +16,8 @@ namespace bridazo.Tests
     /// <summary>
     /// A SoftHSM2 token of the tests' own (under their own SOFTHSM2_CONF) holding a signing key
     /// and certificate, an expired certificate with its key, and two certificates under one label;
-    /// the root certificate is in the folder HSMAPI.AllTrustCertChainPath names.
+    /// the root certificate is in HSMAPI.AllTrustCertChainPath's default folder, CertChain beside
+    /// the program.
     /// </summary>
     public class SoftHsm : IDisposable
     {
@@ -30,7 +31,7 @@ namespace bridazo.Tests
         public SoftHsm()
         {
             Directory.CreateDirectory(Path.Combine(Dir, "tokens"));
-            Directory.CreateDirectory(Path.Combine(Dir, "chain"));
+            Directory.CreateDirectory(ChainDir);
             string conf = Path.Combine(Dir, "softhsm2.conf");
             File.WriteAllText(conf, "directories.tokendir = " + Path.Combine(Dir, "tokens") + "\nobjectstore.backend = file\nlog.level = ERROR\n");
             Environment.SetEnvironmentVariable("SOFTHSM2_CONF", conf);
@@ -42,11 +43,12 @@ namespace bridazo.Tests
             Write("cert", "OLDCERT", "02", Expired.BcCertificate.GetEncoded());
             Write("cert", "DUPCERT", "03", Signer.BcCertificate.GetEncoded());
             Write("cert", "DUPCERT", "03", Expired.BcCertificate.GetEncoded());
-            File.WriteAllBytes(Path.Combine(Dir, "chain", "root.cer"), TestCert.Root.BcCertificate.GetEncoded());
+            File.WriteAllBytes(Path.Combine(ChainDir, "root.cer"), TestCert.Root.BcCertificate.GetEncoded());
 
             PkcsUtils.HsmSetting.PKCS11LibPath = LibPath;
-            HSMAPI.AllTrustCertChainPath = Path.Combine(Dir, "chain");
         }
+
+        private static string ChainDir => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CertChain");
 
         /// <summary>A profile for the signing key and certificate; ids are the bytes of the text.</summary>
         public HSMProfile Profile(string name) => new HSMProfile
@@ -81,6 +83,7 @@ namespace bridazo.Tests
         {
             HSMAPI.LogOutAllSessions();
             Directory.Delete(Dir, true);
+            Directory.Delete(ChainDir, true);
         }
     }
 
@@ -104,6 +107,14 @@ namespace bridazo.Tests
             var cms = new CmsSignedData(new CmsProcessableByteArray(content), Convert.FromBase64String(b64));
             SignerInformation signer = cms.GetSignerInfos().GetSigners().Cast<SignerInformation>().Single();
             Assert.True(signer.Verify(hsm.Signer.BcCertificate));
+            // As strict verifiers (OpenSSL, pdfsig) check it: the block recovered with the public key
+            // is the DER DigestInfo of the signed attributes' digest, with NULL parameters.
+            var rsa = new Org.BouncyCastle.Crypto.Encodings.Pkcs1Encoding(new Org.BouncyCastle.Crypto.Engines.RsaEngine());
+            rsa.Init(false, hsm.Signer.BcCertificate.GetPublicKey());
+            byte[] block = rsa.ProcessBlock(signer.GetSignature(), 0, signer.GetSignature().Length);
+            var digestInfo = new Org.BouncyCastle.Asn1.X509.DigestInfo(new Org.BouncyCastle.Asn1.X509.AlgorithmIdentifier(
+                Org.BouncyCastle.Asn1.Nist.NistObjectIdentifiers.IdSha256, Org.BouncyCastle.Asn1.DerNull.Instance), SHA256.Create().ComputeHash(signer.GetEncodedSignedAttributes()));
+            Assert.Equal(digestInfo.GetDerEncoded(), block);
             var certs = cms.GetCertificates().EnumerateMatches(null).ToList();
             Assert.Equal(new[] { hsm.Signer.BcCertificate, TestCert.Root.BcCertificate }, certs);
         }

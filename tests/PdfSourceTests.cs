@@ -8,18 +8,25 @@ namespace bridazo.Tests
     [Collection("USB token store")]
     public class PdfSourceTests
     {
-        /// <summary>Signs a small PDF on its first page and checks the one signature read back: valid, by the signer, on page 1.</summary>
+        /// <summary>
+        /// Signs a small PDF on its first page and checks the one signature read back: valid, by the
+        /// signer, on page 1. A caller keeps one setting for many files, each signed by a new
+        /// SDSigner: the second file is signed with the setting's cached certificate.
+        /// </summary>
         internal static void AssertSignsFirstPage(SignatureSetting setting, string signedBy)
         {
-            var sdSigner = new SDSigner();
             setting.PositionSettings = new PositionSetting { SignOnPage = SignOnPageType.FirstPage, SignaturePosition = SignaturePositionType.BottomRight };
             setting.TextAppearenceSettings = new TextAppearenceSetting();
-            TxnRespWithFile resp = sdSigner.SignPDFDocument(TestPdf.Create("Invoice one", "Invoice two"), setting);
-            Assert.True(resp.IsSuccess, resp.TxnOutcome);
-            SignatureDetails sd = Assert.Single(sdSigner.GetSignatureDetailsFromPdfDocument(resp.SignedFile, ""));
-            Assert.Equal(1, sd.PageNo);
-            Assert.Equal(signedBy, sd.SignedBy);
-            Assert.True(sd.SignatureValidationInfo.IsSignatureValid, string.Join("; ", sd.SignatureValidationInfo.SignatureValidationErrors?.Select(e => e.Message) ?? new string[0]));
+            for (int file = 0; file < 2; file++)
+            {
+                var sdSigner = new SDSigner();
+                TxnRespWithFile resp = sdSigner.SignPDFDocument(TestPdf.Create("Invoice one", "Invoice two"), setting);
+                Assert.True(resp.IsSuccess, resp.TxnOutcome);
+                SignatureDetails sd = Assert.Single(sdSigner.GetSignatureDetailsFromPdfDocument(resp.SignedFile, ""));
+                Assert.Equal(1, sd.PageNo);
+                Assert.Equal(signedBy, sd.SignedBy);
+                Assert.True(sd.SignatureValidationInfo.IsSignatureValid, string.Join("; ", sd.SignatureValidationInfo.SignatureValidationErrors?.Select(e => e.Message) ?? new string[0]));
+            }
         }
 
         [Theory]
