@@ -47,8 +47,7 @@ namespace bridazo
             }
             else if (response.Content.Contains("\"Status_cd\":\"1\""))
             {
-                // This success record carries no transaction id, action or time.
-                rslt = new ApiTxnLogArgs() { IsSuccess = true };
+                rslt = SetAPITxnLogArgs(TxnID, SigningProfile, APIAction, true);
             }
             else if (response.Content.Contains("isSuccess"))
             {
@@ -58,7 +57,7 @@ namespace bridazo
                 rslt = SetAPITxnLogArgs(TxnID, SigningProfile, APIAction, apiSt.IsSuccess, "", apiSt.TxnOutcome);
             }
             // A body that matches nothing is treated as success, unless an earlier check failed.
-            return rslt == null ? new ApiTxnLogArgs() { IsSuccess = true } : rslt;
+            return rslt == null ? SetAPITxnLogArgs(TxnID, SigningProfile, APIAction, true) : rslt;
         }
 
         /// <summary>

@@ -789,13 +789,11 @@ namespace bridazo
             if (StartingApiTxn != null)
                 StartingApiTxn(this, null);
 
-            // One id slot per thread index. A missing slot is appended, not placed at index
-            // ThreadId, so ThreadId values must first be used in order from 0. Jumping ahead (for
-            // example 2 while only slot 0 exists) adds at index 1 and leaves slot 2 missing.
-            if (TxnId.Count < ThreadId + 1)
-                TxnId.Add($"{CscId.ToString("D5") + DateTime.Now.ToString("ddMMyHHmmssfff")}");
-            else
-                TxnId[ThreadId] = $"{CscId.ToString("D5")}{DateTime.Now.ToString("ddMMyHHmmssfff")}";
+            // One id slot per thread index: missing slots up to ThreadId are filled first, and
+            // the new id goes into slot ThreadId.
+            while (TxnId.Count < ThreadId + 1)
+                TxnId.Add("");
+            TxnId[ThreadId] = $"{CscId.ToString("D5")}{DateTime.Now.ToString("ddMMyHHmmssfff")}";
 
             // The id is replaced even when the checks below fail, so a failed or cancelled start
             // still moves the slot to a new id. The id is the CSC id padded to at least five
@@ -839,9 +837,9 @@ namespace bridazo
         /// <param name="ThreadId">Thread ID for current session.</param>
         public virtual void AddApiHeaders(RestRequest request, int ThreadId = 0)
         {
-            // Pads a missing slot with an empty id, so a request built without StartAPITxn still
-            // carries a TxnId header. This is subject to the same in-order rule as StartAPITxn.
-            if (TxnId.Count < ThreadId + 1)
+            // Pads the missing slots up to ThreadId with an empty id, so a request built without
+            // StartAPITxn still carries a TxnId header.
+            while (TxnId.Count < ThreadId + 1)
                 TxnId.Add("");
 
             // AppVer is added only if the request has no parameter of that name, so a caller's own

@@ -244,6 +244,28 @@ namespace bridazo.Tests
         }
 
         [Fact]
+        public void SignPDFDocument_ThreadTwoOnAFreshSession_SendsThatThreadsTxnId_AndLogsEachCallWithItsTxnIdProfileAndAction()
+        {
+            var session = Session();
+            var setting = new SignatureSetting { SignatureSource = SignatureSources.API, SigningApiSetting = session, TextAppearenceSettings = new TextAppearenceSetting(),
+                PositionSettings = new PositionSetting { SignOnPage = SignOnPageType.FirstPage, SignaturePosition = SignaturePositionType.BottomRight } };
+            TxnRespWithFile resp = new SDSigner(2).SignPDFDocument(TestPdf.Create("Invoice one"), setting);
+            Assert.True(resp.IsSuccess, resp.TxnOutcome);
+
+            var reqs = service.Requests;
+            Assert.Equal(new[] { "0", "2" }, reqs.Select(r => r.Headers["ThreadId"]));
+            Assert.Matches(new Regex("^04242[0-9]{14,15}$"), reqs[1].Headers["TxnId"]);
+            Assert.Equal(2, session.Log.Count);
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.Equal(reqs[i].Headers["TxnId"], session.Log[i].TxnID);
+                Assert.Equal("DocSigner", session.Log[i].SigningProfile);
+                Assert.Equal(reqs[i].Path.Split('/').Last(), session.Log[i].ApiAction);
+                Assert.True(session.Log[i].IsSuccess);
+            }
+        }
+
+        [Fact]
         public void SignIcegateFile_WithApiSource_AppendsTheIcegateSignature()
         {
             byte[] input = Encoding.ASCII.GetBytes("<BE><No>1001</No></BE>");
@@ -339,13 +361,15 @@ namespace bridazo.Tests
             Assert.False(refused.IsSuccess);
             Assert.Equal(("E9", "No", "T1", "Act"), (refused.ErrCode, refused.OutcomeMsg, refused.TxnID, refused.ApiAction));
 
-            Assert.True(Scan(HttpStatusCode.OK, "{\"Status_cd\":\"1\",\"Data\":\"x\"}").IsSuccess);
+            var ok = Scan(HttpStatusCode.OK, "{\"Status_cd\":\"1\",\"Data\":\"x\"}");
+            Assert.Equal((true, "T1", "P1", "Act"), (ok.IsSuccess, ok.TxnID, ok.SigningProfile, ok.ApiAction));
 
             var txnFail = Scan(HttpStatusCode.Accepted, "{\"isSuccess\":false,\"txnOutcome\":\"Denied\"}");
             Assert.False(txnFail.IsSuccess);
             Assert.Equal("Denied", txnFail.OutcomeMsg);
             Assert.True(Scan(HttpStatusCode.OK, "{\"isSuccess\":true}").IsSuccess);
-            Assert.True(Scan(HttpStatusCode.OK, "[]").IsSuccess);
+            var unmatched = Scan(HttpStatusCode.OK, "[]");
+            Assert.Equal((true, "T1", "P1", "Act"), (unmatched.IsSuccess, unmatched.TxnID, unmatched.SigningProfile, unmatched.ApiAction));
         }
     }
 }
