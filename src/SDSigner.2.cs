@@ -476,9 +476,7 @@ namespace bridazo
                                     annotation.BorderColor = new PdfColor(item.BorderColor);
                                     annotation.Border = new PdfAnnotationBorder(item.BorderWidth);
                                     annotation.LineEndingStyle = PdfLineEndingStyle.None;
-                                    // The last-page box in this mode gets Locked alone, while the
-                                    // first-page box above gets Print as well.
-                                    annotation.AnnotationFlags = PdfAnnotationFlags.Locked;
+                                    annotation.AnnotationFlags = PdfAnnotationFlags.Print | PdfAnnotationFlags.Locked;
                                     annotation.Text = item.AnnotationText;
                                     annotation.Opacity = item.Opacity;
                                     annotation.Author = item.AuthorName;

@@ -482,7 +482,8 @@ namespace bridazo
                 }
                 document.Form.FieldAutoNaming = false;
                 position.Add(0, null);
-                position.Add(SizeOrPages - 1, null);
+                if (SizeOrPages > 1)
+                    position.Add(SizeOrPages - 1, null);
             }
             else
             {

@@ -312,10 +312,9 @@ namespace bridazo
 
                     String jsonOutput = JsonConvert.SerializeObject(objICEJson.digSign, new JsonSerializerSettings() { Formatting = Newtonsoft.Json.Formatting.Indented });
 
-                    // The JSON branch assumes the input text ends with its closing brace: the last
-                    // character is dropped and the digSign object is appended before a new closing
-                    // brace. Trailing whitespace or a newline after the brace would be cut
-                    // instead, leaving the original brace in place and producing invalid JSON.
+                    // The trailing white space is dropped, then the closing brace: the digSign
+                    // object is appended before a new closing brace.
+                    ltrContent = ltrContent.TrimEnd();
                     ReturnContent = ltrContent.Substring(0, ltrContent.Length - 1) + ",\"digSign\":" + jsonOutput + "}";
 
                 }

@@ -640,9 +640,9 @@ namespace bridazo
                         // Transparency is set before drawing, so the image is drawn at 20%
                         // opacity.
                         lpage.Graphics.SetTransparency(0.2f);
-                        // Centres the image on the page. Example: a 612-wide page and a 200-wide
-                        // image give x = 306 - 100 = 206.
-                        lpage.Graphics.DrawImage(image, (lpage.Size.Width / 2) - (image.Width / 2), (lpage.Size.Height / 2) - (image.Height / 2));
+                        // Centres the image, at its size in points, on the page. Example: a
+                        // 612-wide page and an image 200 points wide give x = 306 - 100 = 206.
+                        lpage.Graphics.DrawImage(image, (lpage.Size.Width / 2) - (image.PhysicalDimension.Width / 2), (lpage.Size.Height / 2) - (image.PhysicalDimension.Height / 2));
                     }
 
                     if (!String.IsNullOrEmpty(docWatermarkSetting.WatermarkText))
@@ -700,7 +700,7 @@ namespace bridazo
                         string[] PageNoList = BarcodeSetting?.CustomPageNos.Split(',');
                         for (int i = 0; i < PageNoList.Length; i++)
                         {
-                            PdfLoadedPage ccpage = ld.Pages[Convert.ToInt16(PageNoList[i])] as PdfLoadedPage;
+                            PdfLoadedPage ccpage = ld.Pages[Convert.ToInt16(PageNoList[i]) - 1] as PdfLoadedPage;
                             image = new PdfBitmap(new MemoryStream(GenerateBarCodeZXing(BarcodeSetting.BarcodeText)));
                             ccpage.Graphics.DrawImage(image, BarcodeSetting.X, BarcodeSetting.Y);
                         }
@@ -762,11 +762,10 @@ namespace bridazo
 
                 if (docWatermarkSetting.DocWatermarkImage != null)
                 {
-                    // PageNo is one-based here, unlike the custom page list in the barcode method.
                     PdfLoadedPage lpage = ld.Pages[PageNo - 1] as PdfLoadedPage;
                     PdfBitmap image = new PdfBitmap(new MemoryStream(docWatermarkSetting.DocWatermarkImage));
                     lpage.Graphics.SetTransparency(0.2f);
-                    lpage.Graphics.DrawImage(image, (lpage.Size.Width / 2) - (image.Width / 2), (lpage.Size.Height / 2) - (image.Height / 2));
+                    lpage.Graphics.DrawImage(image, (lpage.Size.Width / 2) - (image.PhysicalDimension.Width / 2), (lpage.Size.Height / 2) - (image.PhysicalDimension.Height / 2));
                 }
 
                 if (!String.IsNullOrEmpty(docWatermarkSetting.WatermarkText))

@@ -105,7 +105,8 @@ namespace bridazo.Tests
         [Fact]
         public void SignIcegateFile_JsonHeaderField_Pfx_AppendsDigSign()
         {
-            TxnRespWithFile resp = new SDSigner().SignIcegateFile(Encoding.ASCII.GetBytes(IcegateJson), Pfx(), TemplateTypes.icegatejson, ContentToSignTypes.headerField);
+            // The file ends in a newline, as json files usually do.
+            TxnRespWithFile resp = new SDSigner().SignIcegateFile(Encoding.ASCII.GetBytes(IcegateJson + "\r\n"), Pfx(), TemplateTypes.icegatejson, ContentToSignTypes.headerField);
             Assert.True(resp.IsSuccess, resp.TxnOutcome);
             JObject json = JObject.Parse(Encoding.UTF8.GetString(resp.SignedFile));
             Assert.Equal(new JArray(1, 2, 3), json["body"]);

@@ -68,7 +68,7 @@ namespace bridazo.Tests
         {
             string path = Path.GetTempFileName();
             File.WriteAllBytes(path, threePages);
-            byte[] png = Png(40, 20);
+            byte[] png = Png(160, 80);
             byte[] result = signer.GetDocumentWithWatermark(path, new DocumentWatermark { DocWatermarkImage = png, WatermarkText = "CONFIDENTIAL", WatermarkFont = 30 });
             File.Delete(path);
 
@@ -76,8 +76,9 @@ namespace bridazo.Tests
             Assert.All(texts, t => Assert.Contains("CONFIDENTIAL", t));
             PdfReader reader = TestPdf.Reader(result);
             string content = System.Text.Encoding.ASCII.GetString(reader.GetPageContent(1));
-            // A 40x20 image centred on the 595x842 page, drawn in top-left coordinates.
-            Assert.Contains("40 0 0 -20 277.5 431 cm", content);
+            // The 160x80 px image at 96 dpi is 120x60 pt, centred on the 595x842 page, drawn in
+            // top-left coordinates.
+            Assert.Contains("120 0 0 -60 237.5 451 cm", content);
             var gstates = reader.GetPageN(1).GetAsDict(PdfName.Resources).GetAsDict(PdfName.Extgstate);
             Assert.Contains(gstates.Keys.Select(k => gstates.GetAsDict(k).GetAsNumber(new PdfName("ca"))?.FloatValue), v => v == 0.2f);
         }
@@ -148,6 +149,8 @@ namespace bridazo.Tests
             List<PdfDictionary>[] pages = Enumerable.Range(1, 5).Select(p => Annots(resp.SignedFile, p)).ToArray();
             Assert.Equal(perPage, string.Concat(pages.Select(p => p.Count)));
             Assert.All(pages.SelectMany(p => p), a => Assert.Equal("Checked", a.GetAsString(PdfName.Contents).ToUnicodeString()));
+            // Every box prints and is locked.
+            Assert.All(pages.SelectMany(p => p), a => Assert.Equal(4 | 128, a.GetAsNumber(PdfName.F).IntValue & (4 | 128)));
         }
 
         [Fact]
@@ -168,14 +171,32 @@ namespace bridazo.Tests
             Assert.Equal(new[] { 90, 270, 0, 180 }, Annots(resp.SignedFile, 1).Select(a => a.GetAsNumber(PdfName.Rotate).IntValue));
         }
 
+        /// <summary>
+        /// A PNG at 96 dpi, the usual kind: Mono's encoder writes no resolution, so a pHYs chunk
+        /// of 3780 pixels a metre is put after the header chunk.
+        /// </summary>
         private static byte[] Png(int width, int height)
         {
+            byte[] png;
             using (var bitmap = new Bitmap(width, height))
             using (var ms = new MemoryStream())
             {
                 bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
-                return ms.ToArray();
+                png = ms.ToArray();
             }
+            byte[] chunk = { 0, 0, 0, 9, (byte)'p', (byte)'H', (byte)'Y', (byte)'s', 0, 0, 0x0E, 0xC4, 0, 0, 0x0E, 0xC4, 1, 0, 0, 0, 0 };
+            uint crc = 0xFFFFFFFF;
+            for (int i = 4; i < 17; i++)
+            {
+                crc ^= chunk[i];
+                for (int k = 0; k < 8; k++)
+                    crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
+            }
+            crc = ~crc;
+            for (int i = 0; i < 4; i++)
+                chunk[17 + i] = (byte)(crc >> (24 - 8 * i));
+            // The signature (8 bytes) and IHDR (25 bytes) come first.
+            return png.Take(33).Concat(chunk).Concat(png.Skip(33)).ToArray();
         }
     }
 }

@@ -92,6 +92,28 @@ namespace bridazo.Tests
         }
 
         [Fact]
+        public void FirstAndLastPage_OnAOnePageDocument_SignsItOnce()
+        {
+            TxnRespWithFile resp = signer.SignPDFDocument(TestPdf.Create("Invoice one"), Pfx(SignOnPageType.FirstAndLastPage));
+            Assert.True(resp.IsSuccess, resp.TxnOutcome);
+            AssertValid(Assert.Single(Details(resp.SignedFile)));
+        }
+
+        [Fact]
+        public void TheProfileStampsTheQrCodeOnTheCustomPageNumbers()
+        {
+            var profile = new SigningProfileInfo
+            {
+                BarcodeSetting = new BarcodeSettings { BarcodeText = "INV-7", BarcodeOnPage = BarcodeOnPageType.CustomPageNumber, CustomPageNos = "2,4", X = 10, Y = 10 },
+                profSignatureSetting = new List<SignatureSetting> { Pfx(SignOnPageType.FirstPage) },
+            };
+            TxnRespWithFile resp = signer.SignPDFDocument(profile, new SigningFileInfo { InputFile = fourPages });
+            Assert.True(resp.IsSuccess, resp.TxnOutcome);
+            var reader = new PdfReader(resp.SignedFile);
+            Assert.Equal("0101", string.Concat(Enumerable.Range(1, 4).Select(p => System.Text.RegularExpressions.Regex.IsMatch(Encoding.ASCII.GetString(reader.GetPageContent(p)), "/\\S+ Do") ? 1 : 0)));
+        }
+
+        [Fact]
         public void CustomPositionsAndSearchTextPlaceTheSignature()
         {
             SignatureSetting setting = Pfx(SignOnPageType.CustomPageWithPosition, SignaturePositionType.CustomPosition);
