@@ -252,6 +252,27 @@ namespace bridazo.Tests
         }
 
         [Fact]
+        public void AProtectedSourceKeepsItsPasswordsAndPermissions()
+        {
+            byte[] source;
+            using (var ms = new MemoryStream())
+            {
+                var stamper = new PdfStamper(new PdfReader(fourPages), ms);
+                stamper.SetEncryption(Encoding.UTF8.GetBytes("user3"), Encoding.UTF8.GetBytes("owner3"), PdfWriter.AllowPrinting, PdfWriter.ENCRYPTION_AES_128);
+                stamper.Close();
+                source = ms.ToArray();
+            }
+            TxnRespWithFile resp = signer.SignPDFDocument(source, Pfx(SignOnPageType.FirstPage), AdminPasswordForSourcePDF: "owner3");
+            Assert.True(resp.IsSuccess, resp.TxnOutcome);
+            Assert.ThrowsAny<Exception>(() => TestPdf.Texts(resp.SignedFile));
+            Assert.Contains("Invoice one", TestPdf.Texts(resp.SignedFile, "user3")[0]);
+            var signed = new PdfReader(resp.SignedFile, Encoding.UTF8.GetBytes("owner3"));
+            Assert.Equal(new PdfReader(source, Encoding.UTF8.GetBytes("owner3")).Permissions, signed.Permissions);
+            Assert.Equal(PdfWriter.ENCRYPTION_AES_128, signed.GetCryptoMode() & 7);
+            AssertValid(Assert.Single(Details(resp.SignedFile, "owner3")));
+        }
+
+        [Fact]
         public void ValidationDetectsChangesAndChecksTheRoots()
         {
             byte[] signed = signer.SignPDFDocument(fourPages, Pfx(SignOnPageType.FirstPage)).SignedFile;
@@ -294,6 +315,7 @@ namespace bridazo.Tests
             Assert.Equal(resp.SignedFile, File.ReadAllBytes(output));
             File.Delete(output);
 
+            Assert.ThrowsAny<Exception>(() => TestPdf.Texts(resp.SignedFile));
             List<SignatureDetails> details = Details(resp.SignedFile, "owner2");
             Assert.Equal(new[] { "Sign1Page1", "Sign2Page4" }, details.Select(d => d.SignatureFieldName).OrderBy(n => n));
             Assert.All(details, AssertValid);

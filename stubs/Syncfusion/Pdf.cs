@@ -170,10 +170,17 @@ namespace Syncfusion.Pdf.Parsing
                 reader = OpenReader(file, this.password);
             }
             bytes = file;
-            if (reader.IsEncrypted())
+            bool encrypted = reader.IsEncrypted();
+            if (encrypted)
             {
+                // The document keeps its security when it is saved: its passwords (the user
+                // password recovered with the owner password), permissions and algorithm.
+                int mode = reader.GetCryptoMode() & 7;
                 security.OwnerPassword = password;
-                security.UserPassword = password;
+                security.UserPassword = reader.IsOpenedWithFullPermissions ? System.Text.Encoding.UTF8.GetString(reader.ComputeUserPassword()) : password;
+                security.Permissions = (PdfPermissionsFlags)reader.Permissions;
+                security.Algorithm = mode == it.PdfWriter.ENCRYPTION_AES_128 ? PdfEncryptionAlgorithm.AES : PdfEncryptionAlgorithm.RC4;
+                security.KeySize = mode == it.PdfWriter.STANDARD_ENCRYPTION_40 ? PdfEncryptionKeySize.Key40Bit : PdfEncryptionKeySize.Key128Bit;
             }
             for (int i = 1; i <= reader.NumberOfPages; i++)
             {
@@ -193,7 +200,7 @@ namespace Syncfusion.Pdf.Parsing
                 form = new PdfLoadedForm(this, reader);
             }
             reader.Close();
-            security.Changed = false;
+            security.Changed = encrypted;
         }
 
         private static it.PdfReader OpenReader(byte[] file, byte[] password)
