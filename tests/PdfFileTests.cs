@@ -83,6 +83,29 @@ namespace bridazo.Tests
             Assert.Contains(gstates.Keys.Select(k => gstates.GetAsDict(k).GetAsNumber(new PdfName("ca"))?.FloatValue), v => v == 0.2f);
         }
 
+        [Fact]
+        public void WatermarkOnARotatedPageIsCentred()
+        {
+            string path = Path.GetTempFileName();
+            using (var ms = new MemoryStream())
+            {
+                var reader = TestPdf.Reader(TestPdf.Create("Landscape"));
+                reader.GetPageN(1).Put(PdfName.Rotate, new PdfNumber(90));
+                new PdfStamper(reader, ms).Close();
+                File.WriteAllBytes(path, ms.ToArray());
+            }
+            byte[] result = signer.GetDocumentWithWatermark(path, new DocumentWatermark { DocWatermarkImage = Png(160, 80) });
+            File.Delete(path);
+
+            using (var document = UglyToad.PdfPig.PdfDocument.Open(result))
+            {
+                var page = document.GetPage(1);
+                var bounds = page.GetImages().Single().Bounds;
+                // PdfPig gives the page and the image as displayed.
+                Assert.Equal((page.Width / 2, page.Height / 2), (Math.Round(bounds.Centroid.X, 2), Math.Round(bounds.Centroid.Y, 2)));
+            }
+        }
+
         private static TextAnnotationSetting Note(AnnotationOnPageType mode, float x = 50, float y = 100, float width = 200, float height = 40) => new TextAnnotationSetting
         {
             AnnotationOnPageNo = mode, CustomPageNos = "4, 2", AnnotationText = "Checked", AuthorName = "Asha Rao", Subject = "Review",
@@ -168,7 +191,17 @@ namespace bridazo.Tests
             };
             TxnRespWithFile resp = signer.AddTextAnnotationToPDF(threePages, settings);
             Assert.True(resp.IsSuccess, resp.TxnOutcome);
-            Assert.Equal(new[] { 90, 270, 0, 180 }, Annots(resp.SignedFile, 1).Select(a => a.GetAsNumber(PdfName.Rotate).IntValue));
+            List<PdfDictionary> annots = Annots(resp.SignedFile, 1);
+            Assert.Equal(new[] { 90, 270, 0, 180 }, annots.Select(a => a.GetAsNumber(PdfName.Rotate).IntValue));
+            // Each appearance is drawn in its box turned by its angle (the tall boxes' text runs
+            // along their 200-point side), and its matrix turns it back into the box.
+            var turned = new[] { (new[] { 0f, 1, -1, 0, 0, 0 }, 200f), (new[] { 0f, -1, 1, 0, 0, 0 }, 200f), (new[] { 1f, 0, 0, 1, 0, 0 }, 60f), (new[] { -1f, 0, 0, -1, 0, 0 }, 30f) };
+            Assert.Equal(turned, annots.Select(a =>
+            {
+                var form = (PdfDictionary)PdfReader.GetPdfObject(a.GetAsDict(PdfName.Ap).Get(PdfName.N));
+                var box = form.GetAsArray(PdfName.Bbox).ArrayList.Select(n => ((PdfNumber)n).FloatValue).ToArray();
+                return (form.GetAsArray(PdfName.Matrix).ArrayList.Select(n => ((PdfNumber)n).FloatValue).ToArray(), box[2] - box[0]);
+            }));
         }
 
         /// <summary>

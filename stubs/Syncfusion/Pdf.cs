@@ -370,6 +370,8 @@ namespace Syncfusion.Pdf.Parsing
                 it.PdfStamper stamper = signature != null
                     ? it.PdfStamper.CreateSignature(reader, ms, '\0', null, append)
                     : new it.PdfStamper(reader, ms, '\0', append);
+                // Drawing stays in the page's unrotated coordinates, as its Size does.
+                stamper.RotateContents = false;
                 if (firstPass)
                 {
                     if (security.Changed && !append)
@@ -802,7 +804,13 @@ namespace Syncfusion.Pdf.Interactive
 
             if (withAppearance)
             {
-                it.PdfAppearance appearance = it.PdfAppearance.CreateAppearance(writer, rect.Width, rect.Height);
+                // The appearance is drawn upright in a box turned by the annotation's angle, and its
+                // matrix turns it back into the rectangle, so the text runs along the turned box.
+                bool turned = Rotate == PdfAnnotationRotateAngle.RotateAngle90 || Rotate == PdfAnnotationRotateAngle.RotateAngle270;
+                float width = turned ? rect.Height : rect.Width, height = turned ? rect.Width : rect.Height;
+                it.PdfAppearance appearance = it.PdfAppearance.CreateAppearance(writer, width, height);
+                int cos = new[] { 1, 0, -1, 0 }[(int)Rotate], sin = new[] { 0, 1, 0, -1 }[(int)Rotate];
+                appearance.SetMatrix(cos, sin, -sin, cos, 0, 0);
                 if (Opacity < 1)
                 {
                     appearance.SetGState(new it.PdfGState { FillOpacity = Opacity, StrokeOpacity = Opacity });
@@ -810,7 +818,7 @@ namespace Syncfusion.Pdf.Interactive
                 if (Color != null)
                 {
                     appearance.SetRgbColorFill(Color.Value.R, Color.Value.G, Color.Value.B);
-                    appearance.Rectangle(0, 0, rect.Width, rect.Height);
+                    appearance.Rectangle(0, 0, width, height);
                     appearance.Fill();
                 }
                 if (borderWidth > 0)
@@ -818,14 +826,14 @@ namespace Syncfusion.Pdf.Interactive
                     Color stroke = BorderColor?.Value ?? System.Drawing.Color.Black;
                     appearance.SetRgbColorStroke(stroke.R, stroke.G, stroke.B);
                     appearance.SetLineWidth(borderWidth);
-                    appearance.Rectangle(borderWidth / 2, borderWidth / 2, rect.Width - borderWidth, rect.Height - borderWidth);
+                    appearance.Rectangle(borderWidth / 2, borderWidth / 2, width - borderWidth, height - borderWidth);
                     appearance.Stroke();
                 }
                 appearance.BeginText();
                 appearance.SetFontAndSize(font.BaseFont, font.Size);
                 appearance.SetRgbColorFill(text.R, text.G, text.B);
-                float baseline = rect.Height - borderWidth - font.BaseFont.GetAscentPoint("Xg", font.Size);
-                foreach (string line in font.Wrap(Text ?? "", rect.Width - 2 * borderWidth - 2))
+                float baseline = height - borderWidth - font.BaseFont.GetAscentPoint("Xg", font.Size);
+                foreach (string line in font.Wrap(Text ?? "", width - 2 * borderWidth - 2))
                 {
                     appearance.SetTextMatrix(borderWidth + 1, baseline);
                     appearance.ShowText(line);
