@@ -806,10 +806,9 @@ namespace Syncfusion.Pdf.Interactive
             {
                 // The appearance is drawn upright in a box turned by the annotation's angle, and its
                 // matrix turns it back into the rectangle, so the text runs along the turned box.
-                bool turned = Rotate == PdfAnnotationRotateAngle.RotateAngle90 || Rotate == PdfAnnotationRotateAngle.RotateAngle270;
-                float width = turned ? rect.Height : rect.Width, height = turned ? rect.Width : rect.Height;
-                it.PdfAppearance appearance = it.PdfAppearance.CreateAppearance(writer, width, height);
                 int cos = new[] { 1, 0, -1, 0 }[(int)Rotate], sin = new[] { 0, 1, 0, -1 }[(int)Rotate];
+                float width = sin != 0 ? rect.Height : rect.Width, height = sin != 0 ? rect.Width : rect.Height;
+                it.PdfAppearance appearance = it.PdfAppearance.CreateAppearance(writer, width, height);
                 appearance.SetMatrix(cos, sin, -sin, cos, 0, 0);
                 if (Opacity < 1)
                 {
