@@ -22,8 +22,7 @@ namespace bridazo
         /// <returns>ApiTxnLogArgs structure used for cosuming audit log entries in database.</returns>
         public static ApiTxnLogArgs ScanAPIResponse(string TxnID, string SigningProfile, string APIAction, IRestResponse response)
         {
-            // The checks below do not stop at the first hit; each later match overwrites rslt. A
-            // non-200/202 status can therefore be replaced by a body that reports success.
+            // A non-200/202 status is a failure that only a body reporting a failure replaces.
             ApiTxnLogArgs rslt = null;
             int responseCode = (int)response.StatusCode;
             if (response.StatusCode != HttpStatusCode.OK && response.StatusCode != HttpStatusCode.Accepted)
@@ -31,11 +30,10 @@ namespace bridazo
                 rslt = SetAPITxnLogArgs(TxnID, SigningProfile, APIAction, false, responseCode.ToString(), response.StatusDescription);
             }
 
-            // Empty content is marked as a connectivity failure, but the code goes on to the
-            // Contains check below. When Content is null, that call throws.
+            // Empty content is a connectivity failure.
             if (string.IsNullOrEmpty(response.Content))
             {
-                rslt = SetAPITxnLogArgs(TxnID, SigningProfile, APIAction, false, "", "Failed to get Response. Check connectivity or API settings.");
+                return SetAPITxnLogArgs(TxnID, SigningProfile, APIAction, false, "", "Failed to get Response. Check connectivity or API settings.");
             }
 
             // Matches the exact text "\"Status_cd\":\"0\"" with no whitespace. A body containing a
@@ -47,14 +45,14 @@ namespace bridazo
             }
             else if (response.Content.Contains("\"Status_cd\":\"1\""))
             {
-                rslt = SetAPITxnLogArgs(TxnID, SigningProfile, APIAction, true);
+                rslt = rslt ?? SetAPITxnLogArgs(TxnID, SigningProfile, APIAction, true);
             }
             else if (response.Content.Contains("isSuccess"))
             {
                 // Bodies shaped like TxnResp are matched by the field name only, in any letter
                 // case that Contains allows as written.
                 var apiSt = JsonConvert.DeserializeObject<TxnResp>(response.Content);
-                rslt = SetAPITxnLogArgs(TxnID, SigningProfile, APIAction, apiSt.IsSuccess, "", apiSt.TxnOutcome);
+                rslt = rslt != null && apiSt.IsSuccess ? rslt : SetAPITxnLogArgs(TxnID, SigningProfile, APIAction, apiSt.IsSuccess, "", apiSt.TxnOutcome);
             }
             // A body that matches nothing is treated as success, unless an earlier check failed.
             return rslt == null ? SetAPITxnLogArgs(TxnID, SigningProfile, APIAction, true) : rslt;

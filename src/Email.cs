@@ -112,7 +112,7 @@ namespace bridazo
                         string[] arrEmailIds = EmailTo.Split(';');
                         for (int recCnt = 0; recCnt < arrEmailIds.Length; recCnt++)
                         {
-                            if (!oRegEx.Match(arrEmailIds[recCnt]).Success)
+                            if (!string.IsNullOrEmpty(arrEmailIds[recCnt]) && !oRegEx.Match(arrEmailIds[recCnt]).Success)
                             {
                                 sbIds.Append(arrEmailIds[recCnt]).Append(";");
                             }
@@ -136,7 +136,7 @@ namespace bridazo
                         string[] arrEmailIds = EmailCC.Split(';');
                         for (int ccCnt = 0; ccCnt < arrEmailIds.Length; ccCnt++)
                         {
-                            if (!oRegEx.Match(arrEmailIds[ccCnt]).Success)
+                            if (!string.IsNullOrEmpty(arrEmailIds[ccCnt]) && !oRegEx.Match(arrEmailIds[ccCnt]).Success)
                             {
                                 sbIds.Append(arrEmailIds[ccCnt]).Append(";");
                             }
@@ -160,7 +160,7 @@ namespace bridazo
                         string[] arrEmailIds = EmailBCC.Split(';');
                         for (int bccCnt = 0; bccCnt < arrEmailIds.Length; bccCnt++)
                         {
-                            if (!oRegEx.Match(arrEmailIds[bccCnt]).Success)
+                            if (!string.IsNullOrEmpty(arrEmailIds[bccCnt]) && !oRegEx.Match(arrEmailIds[bccCnt]).Success)
                             {
                                 sbIds.Append(arrEmailIds[bccCnt]).Append(";");
                             }
@@ -227,26 +227,30 @@ namespace bridazo
                         break;
                 }
 
-                IsMailSuccess = false;
-                IsSendMailCompleted = false;
-                mailer.SendCompleted += new System.Net.Mail.SendCompletedEventHandler(SendCompletedEvent);
-                mailer.SendMail(mail);
+                lock (SendLock)
+                {
+                    IsMailSuccess = false;
+                    IsSendMailCompleted = false;
+                    mailer.SendCompleted += new System.Net.Mail.SendCompletedEventHandler(SendCompletedEvent);
+                    mailer.SendMail(mail);
 
-                do
-                {
-                } while (!IsSendMailCompleted);
-                if (IsMailSuccess)
-                {
-                    MyTxnResp.IsSuccess = true;
-                    if (!string.IsNullOrEmpty(sbIds.ToString()))
+                    do
                     {
-                        MyTxnResp.TxnOutcome = "Email not send to Invalid Email :" + sbIds.ToString();
+                    } while (!IsSendMailCompleted);
+                    mail.Dispose();
+                    if (IsMailSuccess)
+                    {
+                        MyTxnResp.IsSuccess = true;
+                        if (!string.IsNullOrEmpty(sbIds.ToString()))
+                        {
+                            MyTxnResp.TxnOutcome = "Email not send to Invalid Email :" + sbIds.ToString();
+                        }
                     }
-                }
-                else
-                {
-                    MyTxnResp.IsSuccess = false;
-                    MyTxnResp.TxnOutcome = SendEmailError;
+                    else
+                    {
+                        MyTxnResp.IsSuccess = false;
+                        MyTxnResp.TxnOutcome = SendEmailError;
+                    }
                 }
             }
             catch (System.Exception ex)
@@ -257,12 +261,12 @@ namespace bridazo
             return MyTxnResp;
         }
 
+        private readonly object SendLock = new object();
         private bool IsMailSuccess = false; 
         private volatile bool IsSendMailCompleted = false;
         private string SendEmailError = "";
         private void SendCompletedEvent(object sender, AsyncCompletedEventArgs e)
         {
-            IsSendMailCompleted = true;
             if (e.Error != null)
             {
                 IsMailSuccess = false;
@@ -272,6 +276,7 @@ namespace bridazo
             {
                 IsMailSuccess = true;
             }
+            IsSendMailCompleted = true;
         }
 
         /// <summary>Send Email using Licensed Outlook Configuration</summary>
@@ -344,11 +349,11 @@ namespace bridazo
                 for (int recCnt = 0; recCnt < arrEmailTo.Length; recCnt++)
                 {
                     Regex oRegEx = new Regex(@"([\.a-zA-Z0-9_\-])+@([a-zA-Z0-9_\-])+(([a-zA-Z0-9_\-])*\.([a-zA-Z0-9_\-])+)+");
-                    if (!oRegEx.Match(arrEmailTo[recCnt]).Success)
+                    if (!string.IsNullOrEmpty(arrEmailTo[recCnt]) && !oRegEx.Match(arrEmailTo[recCnt]).Success)
                     {
                         sbIds.Append(arrEmailTo[recCnt]).Append(";");
                     }
-                    else
+                    else if (!string.IsNullOrEmpty(arrEmailTo[recCnt]))
                     {
                         sbToIds.Append(arrEmailTo[recCnt] + ";");
                     }
@@ -361,11 +366,11 @@ namespace bridazo
                     for (int ccCnt = 0; ccCnt < arrEmailCC.Length; ccCnt++)
                     {
                         Regex oRegEx = new Regex(@"([\.a-zA-Z0-9_\-])+@([a-zA-Z0-9_\-])+(([a-zA-Z0-9_\-])*\.([a-zA-Z0-9_\-])+)+");
-                        if (!oRegEx.Match(arrEmailCC[ccCnt]).Success)
+                        if (!string.IsNullOrEmpty(arrEmailCC[ccCnt]) && !oRegEx.Match(arrEmailCC[ccCnt]).Success)
                         {
                             sbIds.Append(arrEmailCC[ccCnt]).Append(";");
                         }
-                        else
+                        else if (!string.IsNullOrEmpty(arrEmailCC[ccCnt]))
                         {
                             sbCCIds.Append(arrEmailCC[ccCnt] + ";");
                         }
@@ -379,11 +384,11 @@ namespace bridazo
                     for (int bccCnt = 0; bccCnt < arrEmailBCC.Length; bccCnt++)
                     {
                         Regex oRegEx = new Regex(@"([\.a-zA-Z0-9_\-])+@([a-zA-Z0-9_\-])+(([a-zA-Z0-9_\-])*\.([a-zA-Z0-9_\-])+)+");
-                        if (!oRegEx.Match(arrEmailBCC[bccCnt]).Success)
+                        if (!string.IsNullOrEmpty(arrEmailBCC[bccCnt]) && !oRegEx.Match(arrEmailBCC[bccCnt]).Success)
                         {
                             sbIds.Append(arrEmailBCC[bccCnt]).Append(";");
                         }
-                        else
+                        else if (!string.IsNullOrEmpty(arrEmailBCC[bccCnt]))
                         {
                             sbBCCIds.Append(arrEmailBCC[bccCnt] + ";");
                         }

@@ -20,10 +20,14 @@ namespace bridazo
             var result = "Error";
             ApiTxnLogArgs Args = null;
             ProfKeyLabelAuthStatus respObj = null;
-            // The start result is ignored, so the request is sent even when credentials are
-            // missing or the transaction was cancelled. This also guarantees that slot 0 exists
-            // before TxnId[0] is read below.
-            sessionInfo.StartAPITxn();
+            // If the session refuses to start a transaction, no request is sent, and the refusal
+            // is logged and returned.
+            TxnResp started = sessionInfo.StartAPITxn();
+            if (!started.IsSuccess)
+            {
+                sessionInfo.LogAPITxn(APITools.SetAPITxnLogArgs(sessionInfo.TxnId[0], null, null, false, started.ErrorCode, started.TxnOutcome));
+                return new TxnRespWithObj<ProfKeyLabelAuthStatus> { IsSuccess = false, TxnOutcome = started.TxnOutcome };
+            }
             try
             {
                 RestClient client = new RestClient(sessionInfo.BaseUrl + "/signer/CSCUtilsV1/GetProfKeyLabelAuthStatus");
@@ -78,11 +82,14 @@ namespace bridazo
         {
             var rslt = new TxnResp();
             ApiTxnLogArgs Args = null;
+            TxnResp started = sessionInfo.StartAPITxn();
+            if (!started.IsSuccess)
+            {
+                sessionInfo.LogAPITxn(APITools.SetAPITxnLogArgs(sessionInfo.TxnId[0], sessionInfo.ProfileName, "GenKeyAuthOTP", false, started.ErrorCode, started.TxnOutcome));
+                return started;
+            }
             try
             {
-                // StartAPITxn is not called here. Slot 0 must already exist from an earlier call
-                // on this session, or TxnId[0] below throws; that exception is caught and turned
-                // into a failed result.
                 RestClient client = new RestClient(sessionInfo.BaseUrl + "/signer/KeyAuthV1/GenKeyAuthOTP");
                 var proxy = WebRequest.DefaultWebProxy;
                 proxy.Credentials = CredentialCache.DefaultCredentials;
@@ -121,10 +128,14 @@ namespace bridazo
         {
             var rslt = new TxnResp();
             ApiTxnLogArgs Args = null;
+            TxnResp started = sessionInfo.StartAPITxn();
+            if (!started.IsSuccess)
+            {
+                sessionInfo.LogAPITxn(APITools.SetAPITxnLogArgs(sessionInfo.TxnId[0], sessionInfo.ProfileName, "SetKeyAuthOTP", false, started.ErrorCode, started.TxnOutcome));
+                return started;
+            }
             try
             {
-                // Relies on the same earlier StartAPITxn as GenKeyAuthOTPAsync for the TxnId[0]
-                // slot.
                 RestClient client = new RestClient(sessionInfo.BaseUrl + "/signer/KeyAuthV1/SetKeyAuthOTP");
                 var proxy = WebRequest.DefaultWebProxy;
                 proxy.Credentials = CredentialCache.DefaultCredentials;

@@ -790,10 +790,14 @@ namespace bridazo
                 StartingApiTxn(this, null);
 
             // One id slot per thread index: missing slots up to ThreadId are filled first, and
-            // the new id goes into slot ThreadId.
-            while (TxnId.Count < ThreadId + 1)
-                TxnId.Add("");
-            TxnId[ThreadId] = $"{CscId.ToString("D5")}{DateTime.Now.ToString("ddMMyHHmmssfff")}";
+            // the new id goes into slot ThreadId. Threads of one session share the list, so it
+            // is changed under its lock.
+            lock (TxnId)
+            {
+                while (TxnId.Count < ThreadId + 1)
+                    TxnId.Add("");
+                TxnId[ThreadId] = $"{CscId.ToString("D5")}{DateTime.Now.ToString("ddMMyHHmmssfff")}";
+            }
 
             // The id is replaced even when the checks below fail, so a failed or cancelled start
             // still moves the slot to a new id. The id is the CSC id padded to at least five
@@ -839,8 +843,9 @@ namespace bridazo
         {
             // Pads the missing slots up to ThreadId with an empty id, so a request built without
             // StartAPITxn still carries a TxnId header.
-            while (TxnId.Count < ThreadId + 1)
-                TxnId.Add("");
+            lock (TxnId)
+                while (TxnId.Count < ThreadId + 1)
+                    TxnId.Add("");
 
             // AppVer is added only if the request has no parameter of that name, so a caller's own
             // version header is kept. The value is "CSL" followed by this assembly's version.

@@ -171,6 +171,8 @@ namespace bridazo.Tests
             Assert.NotNull(service.PendingOtp("KEY-DOC"));
             Assert.True(KeyAuthAPI.GetProfKeyLabelAuthStatus(session).RespObj.IsOTPRequired);
             Assert.Equal("App1", service.Requests.First().Query["ClientAppProfName"]);
+            Assert.Matches(new Regex("^04242[0-9]{14,15}$"), service.Requests.First().Headers["TxnId"]);
+            Assert.Equal(service.Requests.First().Headers["TxnId"], session.Log.First().TxnID);
         }
 
         [Fact]
@@ -184,8 +186,13 @@ namespace bridazo.Tests
             Assert.False(wrong.IsSuccess);
             Assert.Equal("E105", wrong.ErrorCode);
 
-            var ok = await KeyAuthAPI.SetKeyAuthOTPAsync(session, "KEY-DOC", otp);
+            var fresh = Session();
+            var ok = await KeyAuthAPI.SetKeyAuthOTPAsync(fresh, "KEY-DOC", otp);
             Assert.True(ok.IsSuccess, ok.TxnOutcome);
+            Assert.Matches(new Regex("^04242[0-9]{14,15}$"), fresh.Log.Single().TxnID);
+            fresh.Password = null;
+            Assert.Equal(StartTxnError, (await KeyAuthAPI.SetKeyAuthOTPAsync(fresh, "KEY-DOC", otp)).TxnOutcome);
+            Assert.Equal(3, service.Requests.Count(r => r.Path.EndsWith("KeyAuthOTP")));
             Assert.False(KeyAuthAPI.GetProfKeyLabelAuthStatus(session).RespObj.IsOTPRequired);
         }
 
@@ -218,6 +225,22 @@ namespace bridazo.Tests
                 Assert.Equal("SignHash", session.Log[i].ApiAction);
                 Assert.Equal("DocSigner", session.Log[i].SigningProfile);
                 Assert.True(session.Log[i].IsSuccess);
+            }
+        }
+
+        [Fact]
+        public void StartAPITxn_FromSeveralThreadsOfOneSession_GivesEachThreadIndexItsId()
+        {
+            for (int round = 0; round < 300; round++)
+            {
+                var session = Session();
+                System.Threading.Tasks.Parallel.For(0, 16, i => Assert.True(session.StartAPITxn(i).IsSuccess));
+                for (int i = 0; i < 16; i++)
+                {
+                    var request = new RestRequest();
+                    session.AddApiHeaders(request, i);
+                    Assert.Matches(new Regex("^04242[0-9]{14,15}$"), (string)request.Parameters.Single(p => p.Name == "TxnId").Value);
+                }
             }
         }
 
@@ -356,6 +379,11 @@ namespace bridazo.Tests
             var empty = Scan(HttpStatusCode.OK, "");
             Assert.False(empty.IsSuccess);
             Assert.Equal("Failed to get Response. Check connectivity or API settings.", empty.OutcomeMsg);
+            foreach (string successBody in new[] { "{\"Status_cd\":\"1\"}", "{\"isSuccess\":true}" })
+            {
+                var badGateway = Scan(HttpStatusCode.BadGateway, successBody, "Bad Gateway");
+                Assert.Equal((false, "502", "Bad Gateway"), (badGateway.IsSuccess, badGateway.ErrCode, badGateway.OutcomeMsg));
+            }
 
             var refused = Scan(HttpStatusCode.OK, "{\"Status_cd\":\"0\",\"Error_cd\":\"E9\",\"Message\":\"No\"}");
             Assert.False(refused.IsSuccess);
