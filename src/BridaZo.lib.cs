@@ -133,7 +133,7 @@ namespace bridazo
                         }
                         ldoc.Form.FieldAutoNaming = false;
                     }
-                    if (signatureSetting.PositionSettings.SignaturePosition == SignaturePositionType.AboveSearchText || signatureSetting.PositionSettings.SignaturePosition == SignaturePositionType.BelowSearchText)
+                    if (signatureSetting.PositionSettings?.SignaturePosition == SignaturePositionType.AboveSearchText || signatureSetting.PositionSettings?.SignaturePosition == SignaturePositionType.BelowSearchText)
                     {
                         if (ldoc.Form == null)
                         {
@@ -156,10 +156,10 @@ namespace bridazo
                 {
                     foreach (PdfLoadedField ldf in ldoc.Form.Fields)
                     {
-                        // Only a field on the current page whose name contains "Sign" is
+                        // Only a signature field on the current page whose name contains "Sign" is
                         // considered, and the loop stops at the first match, so a second such
                         // field on the same page is never examined.
-                        if (ldf.Page == ldoc_page && ldf.Name.Contains("Sign"))
+                        if (ldf.Page == ldoc_page && ldf.Name.Contains("Sign") && ldf is PdfLoadedSignatureField)
                         {
                             loadedSignatureField = ldf as PdfLoadedSignatureField;
                             string oldsigName = loadedSignatureField?.Signature?.Certificate?.SubjectName ?? "";
@@ -424,6 +424,7 @@ namespace bridazo
             }
             catch (ExceptionWithErrCode exl)
             {
+                ldoc?.Close(true);
                 TxnRes.ErrorCode = exl.ErrorCode;
                 TxnRes.TxnOutcome = exl.Message;
             }
@@ -536,9 +537,8 @@ namespace bridazo
             {
                 signingFileInfo.InputFile = GetDocumentWithBarcode(signingFileInfo.InputFile, signatureProfile.BarcodeSetting);
                 // Adding a barcode is followed by a repair so that later stamping and signing
-                // position correctly; the repaired bytes replace the input even if the repair
-                // returns null.
-                signingFileInfo.InputFile = GetRepairedPdfFile(signingFileInfo.InputFile); //If we add barocode in pdf it is required to repair the pdf so Stamping / Signing will get accurate
+                // position correctly; a failed repair keeps the barcoded bytes.
+                signingFileInfo.InputFile = GetRepairedPdfFile(signingFileInfo.InputFile) ?? signingFileInfo.InputFile; //If we add barocode in pdf it is required to repair the pdf so Stamping / Signing will get accurate
             }
 
 

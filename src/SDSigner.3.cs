@@ -186,6 +186,7 @@ namespace bridazo
                     }
                     catch (ExceptionWithErrCode exc)
                     {
+                        document?.Close(true);
                         resp.ErrorCode = exc.ErrorCode;
                         resp.TxnOutcome = exc.Message;
                     }
@@ -228,7 +229,7 @@ namespace bridazo
                 // call share that name when more than one signature is placed.
                 strWorkingFieldName = "SDSigner" + Guid.NewGuid().ToString();
             }
-            if (signatureSetting != null && ((signatureSetting.PositionSettings?.SignaturePosition == SignaturePositionType.AboveSearchText || signatureSetting.PositionSettings.SignaturePosition == SignaturePositionType.BelowSearchText)))
+            if (signatureSetting != null && ((signatureSetting.PositionSettings?.SignaturePosition == SignaturePositionType.AboveSearchText || signatureSetting.PositionSettings?.SignaturePosition == SignaturePositionType.BelowSearchText)))
             {
                 Dictionary<int, List<RectangleF>> textCollectionBounds = new Dictionary<int, List<RectangleF>>();
                 // A second, separate copy of the source is loaded only to search for text, then
@@ -251,6 +252,7 @@ namespace bridazo
                 {
                     resp.ErrorCode = ErrorCodes.CS1007;
                     resp.TxnOutcome = "Search Text not found in PDF document for Signature Position. ";
+                    document.Close(true);
                     return resp;
                 }
                 position = new Dictionary<int, List<RectangleF>>();
@@ -353,8 +355,8 @@ namespace bridazo
                 if (IsExternalLibraryPresent)
                 {
                     // When the external library is present, the whole request is passed to
-                    // SignPDFExt with AppendMode forced to true and an empty OutputFilePath, and
-                    // its response is returned as is. SourceFile here already includes the
+                    // SignPDFExt with AppendMode forced to true, and its response is returned as
+                    // is. SourceFile here already includes the
                     // watermark, if one was applied.
                     resp = SignPDFExt(
                         SourceFile: SourceFile,
@@ -365,8 +367,9 @@ namespace bridazo
                         AdminPasswordForSourcePDF: AdminPasswordForSourcePDF,
                         AdminPasswordForOutputPDF: AdminPasswordForOutputPDF,
                         UserPasswordForOutputPDF: UserPasswordForOutputPDF,
-                        OutputFilePath: "",
+                        OutputFilePath: OutputFilePath,
                         docWatermarkSetting: docWatermarkSetting);
+                    document.Close(true);
                     return resp;
                 }
                 else
@@ -395,8 +398,9 @@ namespace bridazo
                         AdminPasswordForSourcePDF: AdminPasswordForSourcePDF,
                         AdminPasswordForOutputPDF: AdminPasswordForOutputPDF,
                         UserPasswordForOutputPDF: UserPasswordForOutputPDF,
-                        OutputFilePath: "",
+                        OutputFilePath: OutputFilePath,
                         docWatermarkSetting: docWatermarkSetting);
+                    document.Close(true);
                     return resp;
                 }
                 if (document.Form == null)
@@ -410,10 +414,16 @@ namespace bridazo
 
                 foreach (var pageString in PageArray)
                 {
-                    // Each entry is converted with Convert.ToInt16, which throws on non-numeric
-                    // text; this conversion is not inside a try block. A repeated page number
-                    // makes Dictionary.Add throw.
-                    position.Add(Convert.ToInt16(pageString) - 1 , null);
+                    // A non-numeric entry stops the call with a failure response; a repeated page
+                    // number is signed once.
+                    short customPageNo;
+                    if (!short.TryParse(pageString, out customPageNo))
+                    {
+                        resp.TxnOutcome = "Invalid Custom Page No. " + pageString;
+                        document.Close(true);
+                        return resp;
+                    }
+                    position[customPageNo - 1] = null;
                 }
             }
             else if (signatureSetting.PositionSettings?.SignOnPage == SignOnPageType.OddPages)
@@ -429,8 +439,9 @@ namespace bridazo
                         AdminPasswordForSourcePDF: AdminPasswordForSourcePDF,
                         AdminPasswordForOutputPDF: AdminPasswordForOutputPDF,
                         UserPasswordForOutputPDF: UserPasswordForOutputPDF,
-                        OutputFilePath: "",
+                        OutputFilePath: OutputFilePath,
                         docWatermarkSetting: docWatermarkSetting);
+                    document.Close(true);
                     return resp;
                 }
                 if (document.Form == null)
@@ -458,8 +469,9 @@ namespace bridazo
                         AdminPasswordForSourcePDF: AdminPasswordForSourcePDF,
                         AdminPasswordForOutputPDF: AdminPasswordForOutputPDF,
                         UserPasswordForOutputPDF: UserPasswordForOutputPDF,
-                        OutputFilePath: "",
+                        OutputFilePath: OutputFilePath,
                         docWatermarkSetting: docWatermarkSetting);
+                    document.Close(true);
                     return resp;
                 }
                 if (document.Form == null)
@@ -545,10 +557,10 @@ namespace bridazo
                                 }
                                 else
                                 {
-                                    // Any other placement puts the upper Y 9 units past the text's
-                                    // Y. For example, Y = 500 gives 509. Custom-position
-                                    // rectangles also take this offset.
-                                    signatureSetting.PositionSettings.CustomPositionUpperY = bound.Y + 9;
+                                    // Placement below the search text puts the upper Y 9 units past
+                                    // the text's Y. For example, Y = 500 gives 509. Custom-position
+                                    // rectangles keep their own Y.
+                                    signatureSetting.PositionSettings.CustomPositionUpperY = bound.Y + (signatureSetting.PositionSettings.SignOnPage == SignOnPageType.CustomPageWithPosition ? 0 : 9);
                                 }
 
                                 // The first page that fails to sign stops the loop. Nothing is
@@ -557,6 +569,7 @@ namespace bridazo
                                 if (!txnResp.IsSuccess)
                                 {
                                     resp.TxnOutcome = txnResp.TxnOutcome;
+                                    document.Close(true);
                                     return resp;
                                 }
                             }
@@ -573,6 +586,7 @@ namespace bridazo
                             if (!txnResp.IsSuccess)
                             {
                                 resp.TxnOutcome = txnResp.TxnOutcome;
+                                document.Close(true);
                                 return resp;
                             }
                         }
@@ -593,8 +607,8 @@ namespace bridazo
                 }
                 catch (ExceptionWithErrCode exc)
                 {
-                    // For ExceptionWithErrCode the error code and message are both passed back,
-                    // but the document is not closed in this handler.
+                    // For ExceptionWithErrCode the error code and message are both passed back.
+                    document?.Close(true);
                     resp.ErrorCode = exc.ErrorCode;
                     resp.TxnOutcome = exc.Message;
                 }

@@ -421,10 +421,7 @@ namespace bridazo
             {
                 signatureContent.Append("Digitally signed by ");
 
-                // This dereferences TextAppearenceSettings without a null check, unlike the lines
-                // below, so the text block requires that object to be set; in the demo build it is
-                // always created above.
-                if (signatureSetting.TextAppearenceSettings.SignTextCNOnNewLine)
+                if (signatureSetting.TextAppearenceSettings?.SignTextCNOnNewLine ?? false)
                 {
                     //Add Signatory name
                     if (certDetails.SignatoryName.StartsWith("DS "))

@@ -89,7 +89,12 @@ namespace bridazo
             switch (signatureSetting.PositionSettings?.SignOnPage)
             {
                 case SignOnPageType.CustomPageNumber:
-                    pageNos = signatureSetting.PositionSettings.CustomPageNos.Split(',').Select(p => Convert.ToInt32(p)).ToList();
+                    string invalidPageNo = signatureSetting.PositionSettings.CustomPageNos.Split(',').FirstOrDefault(p => !short.TryParse(p, out _));
+                    if (invalidPageNo != null)
+                    {
+                        return new TxnRespWithFile { IsSuccess = false, TxnOutcome = "Invalid Custom Page No. " + invalidPageNo, ErrorCode = "" };
+                    }
+                    pageNos = signatureSetting.PositionSettings.CustomPageNos.Split(',').Select(p => Convert.ToInt32(p)).Distinct().ToList();
                     break;
                 case SignOnPageType.OddPages:
                     pageNos = Enumerable.Range(1, pageCount).Where(p => p % 2 == 1).ToList();

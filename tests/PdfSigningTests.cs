@@ -147,8 +147,20 @@ namespace bridazo.Tests
             File.WriteAllText("BridaZo.LibExt.dll", "");
             File.WriteAllText("itextsharp.dll", "");
             SDSigner external = new SDSigner();
-            TxnRespWithFile resp = external.SignPDFDocument(fourPages, Pfx(SignOnPageType.EvenPages));
+            // A text field whose name holds "Sign" is no signature field: the page gets a new one.
+            byte[] withTextField;
+            using (var ms = new MemoryStream())
+            {
+                var stamper = new PdfStamper(new PdfReader(fourPages), ms);
+                stamper.AddAnnotation(new TextField(stamper.Writer, new iTextSharp.text.Rectangle(100, 700, 300, 720), "SignerName").GetTextField(), 2);
+                stamper.Close();
+                withTextField = ms.ToArray();
+            }
+            string output = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pdf");
+            TxnRespWithFile resp = external.SignPDFDocument(withTextField, Pfx(SignOnPageType.EvenPages), OutputFilePath: output);
             Assert.True(resp.IsSuccess, resp.TxnOutcome);
+            Assert.Equal(resp.SignedFile, File.ReadAllBytes(output));
+            File.Delete(output);
             List<SignatureDetails> details = Details(resp.SignedFile);
             Assert.Equal(new[] { 2, 4 }, details.Select(d => d.PageNo).OrderBy(p => p));
             Assert.All(details, AssertValid);
@@ -236,6 +248,13 @@ namespace bridazo.Tests
 
             resp = signer.SignPDFDocument(fourPages, Pfx(SignOnPageType.CustomPageNumber));
             Assert.Equal("Signature requested on Custom Page No. but Custom Page No. not given.", resp.TxnOutcome);
+            SignatureSetting custom = Pfx(SignOnPageType.CustomPageNumber);
+            custom.PositionSettings.CustomPageNos = "2,x";
+            Assert.Equal("Invalid Custom Page No. x", signer.SignPDFDocument(fourPages, custom).TxnOutcome);
+            custom.PositionSettings.CustomPageNos = "3,3";
+            resp = signer.SignPDFDocument(fourPages, custom);
+            Assert.True(resp.IsSuccess, resp.TxnOutcome);
+            Assert.Equal(3, Assert.Single(Details(resp.SignedFile)).PageNo);
 
             resp = signer.SignPDFDocument(TestPdf.Create("only page"), Pfx(SignOnPageType.EvenPages));
             Assert.Equal("Signature requested on EvenPage No but document is of only one page.", resp.TxnOutcome);
