@@ -228,9 +228,8 @@ namespace bridazo
 
                 if (TemplateType == TemplateTypes.icegatejson)
                 {
-                    // Input is read as ASCII here and again when building the output, so any
-                    // non-ASCII byte becomes '?' in both the signed content and the returned file.
-                    objICEJson = JsonConvert.DeserializeObject<ICEGATEJosn>(Encoding.ASCII.GetString(InputFile));
+                    // Input is read as UTF-8 here and again when building the output.
+                    objICEJson = JsonConvert.DeserializeObject<ICEGATEJosn>(Encoding.UTF8.GetString(InputFile));
 
                     if (ContetnToSign == ContentToSignTypes.headerField)
                     {
@@ -239,7 +238,7 @@ namespace bridazo
                         // same indented text for the signature to match; any change to the model
                         // or formatting changes the signed bytes.
                         String jsonOutput = JsonConvert.SerializeObject(objICEJson, new JsonSerializerSettings() { Formatting = Newtonsoft.Json.Formatting.Indented });
-                        ContentToSign = Encoding.ASCII.GetBytes(jsonOutput);
+                        ContentToSign = Encoding.UTF8.GetBytes(jsonOutput);
                     }
                     else
                     {
@@ -301,7 +300,7 @@ namespace bridazo
                 // The output is built from the original input bytes, not from the re-serialized
                 // ltrRaw content, so the file keeps the caller's formatting even when the
                 // signature covers the indented form.
-                String ltrContent = Encoding.ASCII.GetString(InputFile);
+                String ltrContent = Encoding.UTF8.GetString(InputFile);
                 String ReturnContent = "";
                 if (TemplateType == TemplateTypes.icegatejson)
                 {
@@ -339,8 +338,7 @@ namespace bridazo
                     ReturnContent = ltrContent + Environment.NewLine + Signatoryappendobj.ToString();
 
                 }
-                // The output is encoded as UTF-8 while the content was decoded as ASCII; for pure
-                // ASCII input the bytes are identical.
+                // The output is encoded as UTF-8, as the content was decoded.
                 objTxn.SignedFile = Encoding.UTF8.GetBytes(ReturnContent);
 
 

@@ -291,6 +291,7 @@ namespace bridazo
                     }
                 }
                 UniquePageObjectids.Clear();
+                loadedDocument.Close(true);
             }
             catch (System.Exception ex)
             {
@@ -410,6 +411,7 @@ namespace bridazo
                     }
                 }
                 UniquePageObjectids.Clear();
+                loadedDocument.Close(true);
             }
             catch (System.Exception ex)
             {
@@ -484,7 +486,7 @@ namespace bridazo
         /// </summary>
         /// <param name="File1"></param>
         /// <param name="File2"></param>
-        /// <returns></returns>
+        /// <returns>The merged file, or null when the merge fails.</returns>
         public byte[] MergePDFFile(byte[] File1, byte[] File2)
         {
             try
@@ -511,9 +513,8 @@ namespace bridazo
             }
             catch (System.Exception)
             {
-                // Any failure returns the first file unchanged, so callers cannot tell a failed
-                // merge from its result except by comparing contents.
-                return File1;
+                // Any failure returns null, never the first file as if merged.
+                return null;
             }
         }
 
@@ -523,7 +524,7 @@ namespace bridazo
         /// <param name="InputFile"></param>
         /// <param name="FromPageNo"></param>
         /// <param name="ToPageNo"></param>
-        /// <returns></returns>
+        /// <returns>The extracted pages, or null when the extraction fails.</returns>
         public byte[] ExtractPDFPage(byte[] InputFile, int FromPageNo, int ToPageNo)
         {
             try
@@ -554,6 +555,7 @@ namespace bridazo
                 }
 
                 pdfDocument1.Save(outputStream);
+                pdfDocument1.Close(true);
                 //Get output PDF as a byte data.
 
                 byte[] ResponseBytes = outputStream.ToArray();
@@ -563,9 +565,8 @@ namespace bridazo
             }
             catch (System.Exception)
             {
-                // On any failure the original bytes come back whole, not an empty or partial
-                // extract.
-                return InputFile;
+                // On any failure null comes back, not the original bytes as if extracted.
+                return null;
             }
         }
 
@@ -574,7 +575,7 @@ namespace bridazo
         /// </summary>
         /// <param name="InputFile"></param>
         /// <param name="SearchText"></param>
-        /// <returns></returns>
+        /// <returns>The extracted pages, or null when the extraction fails.</returns>
         public byte[] ExtractPDFPage(byte[] InputFile, string SearchText)
         {
             try
@@ -589,14 +590,15 @@ namespace bridazo
                     if (!pdfDocument1.Pages[i].ExtractText().ToLower().Contains(SearchText.ToLower()))
                     {
                         // Removing page i moves the next page into slot i, so i is stepped back to
-                        // test that page too. The match is case-insensitive and SearchText must be
-                        // non-null; if no page matches, every page is removed before saving.
+                        // test that page too. The match is case-insensitive; a null SearchText, or a
+                        // save with no page left, gives null.
                         pdfDocument1.Pages.Remove(pdfDocument1.Pages[i]);
                         i--;
                     }
 
                 }
                 pdfDocument1.Save(outputStream);
+                pdfDocument1.Close(true);
                 //Get output PDF as a byte data.
 
                 byte[] ResponseBytes = outputStream.ToArray();
@@ -606,7 +608,7 @@ namespace bridazo
             }
             catch (System.Exception)
             {
-                return InputFile;
+                return null;
             }
         }
 

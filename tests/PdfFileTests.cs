@@ -44,12 +44,12 @@ namespace bridazo.Tests
         }
 
         [Fact]
-        public void MergeAppendsTheSecondFilesPages_AndAFailedMergeHandsBackTheFirst()
+        public void MergeAppendsTheSecondFilesPages_AndAFailedMergeGivesNull()
         {
             byte[] merged = signer.MergePDFFile(threePages, TestPdf.Create("Delta page", "Echo page"));
             Assert.Equal(new[] { "Alpha page", "Bravo page", "Charlie page", "Delta page", "Echo page" }, TestPdf.Texts(merged));
 
-            Assert.Same(threePages, signer.MergePDFFile(threePages, new byte[] { 1, 2, 3 }));
+            Assert.Null(signer.MergePDFFile(threePages, new byte[] { 1, 2, 3 }));
         }
 
         [Fact]
@@ -59,8 +59,10 @@ namespace bridazo.Tests
             Assert.Equal(new[] { "three", "four" }, TestPdf.Texts(signer.ExtractPDFPage(five, 3, 4)));
 
             Assert.Equal(new[] { "Bravo page" }, TestPdf.Texts(signer.ExtractPDFPage(threePages, "BRAVO")));
-            // No page holds the text: nothing can be saved, so the input comes back.
-            Assert.Same(threePages, signer.ExtractPDFPage(threePages, "zulu"));
+            // No page holds the text: nothing can be saved. A failed extract gives null.
+            Assert.Null(signer.ExtractPDFPage(threePages, "zulu"));
+            Assert.Null(signer.ExtractPDFPage(threePages, null));
+            Assert.Null(signer.ExtractPDFPage(new byte[] { 1, 2, 3 }, 1, 2));
         }
 
         [Fact]
