@@ -89,12 +89,13 @@ namespace bridazo
             switch (signatureSetting.PositionSettings?.SignOnPage)
             {
                 case SignOnPageType.CustomPageNumber:
-                    string invalidPageNo = signatureSetting.PositionSettings.CustomPageNos.Split(',').FirstOrDefault(p => !short.TryParse(p, out _));
+                    string[] customPageNos = signatureSetting.PositionSettings.CustomPageNos.Split(',');
+                    string invalidPageNo = customPageNos.FirstOrDefault(p => !short.TryParse(p, out _));
                     if (invalidPageNo != null)
                     {
                         return new TxnRespWithFile { IsSuccess = false, TxnOutcome = "Invalid Custom Page No. " + invalidPageNo, ErrorCode = "" };
                     }
-                    pageNos = signatureSetting.PositionSettings.CustomPageNos.Split(',').Select(p => Convert.ToInt32(p)).Distinct().ToList();
+                    pageNos = customPageNos.Select(p => Convert.ToInt32(p)).Distinct().ToList();
                     break;
                 case SignOnPageType.OddPages:
                     pageNos = Enumerable.Range(1, pageCount).Where(p => p % 2 == 1).ToList();
