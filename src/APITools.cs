@@ -75,8 +75,6 @@ namespace bridazo
             rslt.TxnID = TxnID;
             rslt.SigningProfile = SigningProfile;
             rslt.IsSuccess = IsSuccess;
-            // Assigns AppUserName to itself, so it is always left null here.
-            rslt.AppUserName = rslt.AppUserName;
             rslt.ApiAction = ApiAction;
             // The error code and message are stored only on failure. Success records keep them
             // null.

@@ -16,7 +16,7 @@ namespace bridazo
         /// <param name="sessionInfo">Session Info Object</param>
         public static TxnRespWithObj<ProfKeyLabelAuthStatus> GetProfKeyLabelAuthStatus(APISession sessionInfo)
         {
-            var exec = false;
+            var IsSuccess = false;
             var result = "Error";
             ApiTxnLogArgs Args = null;
             ProfKeyLabelAuthStatus respObj = null;
@@ -47,9 +47,9 @@ namespace bridazo
                 // On success OutcomeMsg is null, but it is replaced by "Success" once decoding
                 // works.
                 result = Args.OutcomeMsg;
-                // Assignment, not comparison. exec takes the scan result and the branch runs only
-                // on success.
-                if (exec = Args.IsSuccess)
+                // Assignment, not comparison. IsSuccess takes the scan result and the branch runs
+                // only on success.
+                if (IsSuccess = Args.IsSuccess)
                 {
                     try
                     {
@@ -58,19 +58,19 @@ namespace bridazo
                     }
                     catch
                     {
-                        exec = false;
+                        IsSuccess = false;
                         result = Properties.Resources.DecodingError;
                     }
                 }
             }
             catch (Exception ex)
             {
-                exec = false;
+                IsSuccess = false;
                 result = ex.Message;
             }
             // Args is still null when the request threw, so LogAPITxn must accept null.
             sessionInfo.LogAPITxn(Args);
-            return new TxnRespWithObj<ProfKeyLabelAuthStatus> { IsSuccess = exec, TxnOutcome = result, RespObj = respObj };
+            return new TxnRespWithObj<ProfKeyLabelAuthStatus> { IsSuccess = IsSuccess, TxnOutcome = result, RespObj = respObj };
         }
 
         /// <summary>

@@ -43,7 +43,7 @@ namespace bridazo
             // The transaction is started before the try block, so an exception thrown here reaches
             // the caller rather than coming back as a failed response.
             sessionInfo.StartAPITxn(0);
-            X509Certificate2 GetProfileCert = null;
+            X509Certificate2 profileCert = null;
 
             try
             {
@@ -90,13 +90,11 @@ namespace bridazo
                 {
                     try
                     {
-                        SigningCertResp signingCertResp = new SigningCertResp();
-
                         // The certificate comes back as a base64 DER string in the Certificate
                         // field. A null or malformed value lands in the catch below.
-                        signingCertResp = JsonConvert.DeserializeObject<SigningCertResp>(response.Content.ToString());
+                        SigningCertResp signingCertResp = JsonConvert.DeserializeObject<SigningCertResp>(response.Content.ToString());
 
-                        GetProfileCert = new X509Certificate2(Convert.FromBase64String(signingCertResp.Certificate));
+                        profileCert = new X509Certificate2(Convert.FromBase64String(signingCertResp.Certificate));
                         TxnOutcome = "Success";
 
                     }
@@ -118,7 +116,7 @@ namespace bridazo
             {
                 IsSuccess = IsSuccess,
                 TxnOutcome = TxnOutcome,
-                RespObj = GetProfileCert
+                RespObj = profileCert
             };
 
         }
@@ -154,7 +152,7 @@ namespace bridazo
 
                 var response = client.Execute(request);
 
-                // Null is passed for the profile and page names, so the logged entry carries only
+                // Null is passed for the profile and action names, so the logged entry carries only
                 // the transaction id and response.
                 apiTxnLogArgs = APITools.ScanAPIResponse(sessionInfo.TxnId[0],
                                                                             null,
@@ -167,8 +165,7 @@ namespace bridazo
                     {
                         // Null values and unknown fields in the JSON are ignored, so extra fields
                         // added by the service do not break decoding.
-                        CscApiBalance respArr = JsonConvert.DeserializeObject<CscApiBalance>(response.Content.ToString(), new Newtonsoft.Json.JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore, MissingMemberHandling = MissingMemberHandling.Ignore });
-                        cscApiBalanceResp = respArr;
+                        cscApiBalanceResp = JsonConvert.DeserializeObject<CscApiBalance>(response.Content.ToString(), new Newtonsoft.Json.JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore, MissingMemberHandling = MissingMemberHandling.Ignore });
                         TxnOutcome = "Success";
                     }
                     catch (Exception ex)
@@ -202,7 +199,7 @@ namespace bridazo
             ApiTxnLogArgs apiTxnLogArgs = null;
 
 
-            List<CSCHSMProfile> slotLabels = null;
+            List<CSCHSMProfile> profiles = null;
             sessionInfo.StartAPITxn(0);
             // This forces TLS 1.2 for the whole process, not just this call, and replaces any
             // other protocols that were enabled.
@@ -230,8 +227,7 @@ namespace bridazo
                     {
                         // The body is expected to be a JSON array of profiles. A JSON "null" body
                         // gives a null list that is still reported as success.
-                        List<CSCHSMProfile> respArr = JsonConvert.DeserializeObject<List<CSCHSMProfile>>(response.Content.ToString());
-                        slotLabels = respArr;
+                        profiles = JsonConvert.DeserializeObject<List<CSCHSMProfile>>(response.Content.ToString());
                         TxnOutcome = "Success";
                     }
                     catch
@@ -248,7 +244,7 @@ namespace bridazo
             {
                 IsSuccess = IsSuccess,
                 TxnOutcome = TxnOutcome,
-                lstRespObj = slotLabels
+                lstRespObj = profiles
             };
         }
 
@@ -414,8 +410,8 @@ namespace bridazo
         {
 
             bool IsSuccess = false;
-            string PgName = "SignPdf";
-            string TxnOutcome = "Error in " + PgName;
+            string ApiAction = "SignPdf";
+            string TxnOutcome = "Error in " + ApiAction;
             ApiTxnLogArgs apiTxnLogArgs = null;
             ApiResp apiResp = new ApiResp();
 
@@ -426,7 +422,7 @@ namespace bridazo
             {
                 apiTxnLogArgs = APITools.SetAPITxnLogArgs(apiSession.TxnId[ThreadId],
                                                                                     apiSession.ProfileName,
-                                                                                    PgName,
+                                                                                    ApiAction,
                                                                                     IsSuccess,
                                                                                     txnResp.ErrorCode,
                                                                                     txnResp.TxnOutcome);
@@ -435,7 +431,7 @@ namespace bridazo
             {
                 try
                 {
-                    var client = new RestClient(apiSession.BaseUrl + "/signer/CertificateV1/" + PgName);
+                    var client = new RestClient(apiSession.BaseUrl + "/signer/CertificateV1/" + ApiAction);
                     var defaultWebProxy = WebRequest.DefaultWebProxy;
                     defaultWebProxy.Credentials = CredentialCache.DefaultCredentials;
                     client.Proxy = defaultWebProxy;
@@ -464,7 +460,7 @@ namespace bridazo
 
                     apiTxnLogArgs = APITools.ScanAPIResponse(apiSession.TxnId[ThreadId],
                                                                                             apiSession.ProfileName,
-                                                                                            PgName,
+                                                                                            ApiAction,
                                                                                             response);
 
 
@@ -486,7 +482,7 @@ namespace bridazo
                         // an empty error code and this method's outcome text.
                         apiTxnLogArgs = APITools.SetAPITxnLogArgs(apiSession.TxnId[ThreadId],
                                                                                                   apiSession.ProfileName,
-                                                                                                  PgName,
+                                                                                                  ApiAction,
                                                                                                   IsSuccess, "", TxnOutcome);
 
                     }
@@ -494,7 +490,7 @@ namespace bridazo
                 catch (Exception ex)
                 {
                     IsSuccess = false; TxnOutcome = ex.Message;
-                    apiTxnLogArgs = APITools.SetAPITxnLogArgs(apiSession.TxnId[ThreadId], apiSession.ProfileName, PgName, IsSuccess, "", TxnOutcome);
+                    apiTxnLogArgs = APITools.SetAPITxnLogArgs(apiSession.TxnId[ThreadId], apiSession.ProfileName, ApiAction, IsSuccess, "", TxnOutcome);
                 }
 
             }
@@ -502,7 +498,7 @@ namespace bridazo
             apiSession.LogAPITxn(apiTxnLogArgs);
             // The code and message are read from apiTxnLogArgs, which every branch above has set,
             // so it is not null here.
-            var TRWSResp = new TxnRespWithSign()
+            var signResp = new TxnRespWithSign()
             {
                 IsSuccess = IsSuccess,
                 ErrorCode = apiTxnLogArgs.ErrCode,
@@ -512,9 +508,9 @@ namespace bridazo
             {
                 // This decodes only after success. A null or non-base64 Data field throws here,
                 // outside any try block.
-                TRWSResp.Sign = Convert.FromBase64String(apiResp.Data);
+                signResp.Sign = Convert.FromBase64String(apiResp.Data);
             }
-            return TRWSResp;
+            return signResp;
         }
         /// <summary>
         /// This is the same flow as SignPdfUsingAPI, but against the SignHash endpoint.
@@ -523,8 +519,8 @@ namespace bridazo
         {
 
             bool IsSuccess = false;
-            string PgName = "SignHash";
-            string TxnOutcome = "Error in " + PgName;
+            string ApiAction = "SignHash";
+            string TxnOutcome = "Error in " + ApiAction;
             ApiTxnLogArgs apiTxnLogArgs = null;
             ApiResp apiResp = new ApiResp();
 
@@ -533,7 +529,7 @@ namespace bridazo
             {
                 apiTxnLogArgs = APITools.SetAPITxnLogArgs(apiSession.TxnId[ThreadId],
                                                                                     apiSession.ProfileName,
-                                                                                    PgName,
+                                                                                    ApiAction,
                                                                                     IsSuccess,
                                                                                     txnResp.ErrorCode,
                                                                                     txnResp.TxnOutcome);
@@ -542,7 +538,7 @@ namespace bridazo
             {
                 try
                 {
-                    var client = new RestClient(apiSession.BaseUrl + "/signer/CertificateV1/" + PgName);
+                    var client = new RestClient(apiSession.BaseUrl + "/signer/CertificateV1/" + ApiAction);
                     var defaultWebProxy = WebRequest.DefaultWebProxy;
                     defaultWebProxy.Credentials = CredentialCache.DefaultCredentials;
                     client.Proxy = defaultWebProxy;
@@ -564,15 +560,12 @@ namespace bridazo
                     }
 
                     _PdfSignAPIReq.AppProfileName = apiSession.AppProfileName;
-                    // This repeats the assignment made a few lines above and has no further
-                    // effect.
-                    _PdfSignAPIReq.SizeOrPages = SizeOrPages;
                     request.AddBody(_PdfSignAPIReq);
                     var response = client.Execute(request);
 
                     apiTxnLogArgs = APITools.ScanAPIResponse(apiSession.TxnId[ThreadId],
                                                                                             apiSession.ProfileName,
-                                                                                            PgName,
+                                                                                            ApiAction,
                                                                                             response);
 
 
@@ -590,7 +583,7 @@ namespace bridazo
                         }
                         apiTxnLogArgs = APITools.SetAPITxnLogArgs(apiSession.TxnId[ThreadId],
                                                                                                   apiSession.ProfileName,
-                                                                                                  PgName,
+                                                                                                  ApiAction,
                                                                                                   IsSuccess, "", TxnOutcome);
 
                     }
@@ -598,13 +591,13 @@ namespace bridazo
                 catch (Exception ex)
                 {
                     IsSuccess = false; TxnOutcome = ex.Message;
-                    apiTxnLogArgs = APITools.SetAPITxnLogArgs(apiSession.TxnId[ThreadId], apiSession.ProfileName, PgName, IsSuccess, "", TxnOutcome);
+                    apiTxnLogArgs = APITools.SetAPITxnLogArgs(apiSession.TxnId[ThreadId], apiSession.ProfileName, ApiAction, IsSuccess, "", TxnOutcome);
                 }
 
             }
 
             apiSession.LogAPITxn(apiTxnLogArgs);
-            var TRWSResp = new TxnRespWithSign()
+            var signResp = new TxnRespWithSign()
             {
                 IsSuccess = IsSuccess,
                 ErrorCode = apiTxnLogArgs.ErrCode,
@@ -612,9 +605,9 @@ namespace bridazo
             };
             if (IsSuccess)
             {
-                TRWSResp.Sign = Convert.FromBase64String(apiResp.Data);
+                signResp.Sign = Convert.FromBase64String(apiResp.Data);
             }
-            return TRWSResp;
+            return signResp;
         }
 
         /// <summary>
@@ -625,8 +618,8 @@ namespace bridazo
         {
 
             bool IsSuccess = false;
-            string PgName = "SignIceGateHash";
-            string TxnOutcome = "Error in " + PgName;
+            string ApiAction = "SignIceGateHash";
+            string TxnOutcome = "Error in " + ApiAction;
             ApiTxnLogArgs apiTxnLogArgs = null;
             ApiResp apiResp = new ApiResp();
 
@@ -636,7 +629,7 @@ namespace bridazo
             {
                 apiTxnLogArgs = APITools.SetAPITxnLogArgs(apiSession.TxnId[ThreadId],
                                                                                     apiSession.ProfileName,
-                                                                                    PgName,
+                                                                                    ApiAction,
                                                                                     IsSuccess,
                                                                                     txnResp.ErrorCode,
                                                                                     txnResp.TxnOutcome);
@@ -645,7 +638,7 @@ namespace bridazo
             {
                 try
                 {
-                    var client = new RestClient(apiSession.BaseUrl + "/signer/CertificateV1/" + PgName);
+                    var client = new RestClient(apiSession.BaseUrl + "/signer/CertificateV1/" + ApiAction);
                     var defaultWebProxy = WebRequest.DefaultWebProxy;
                     defaultWebProxy.Credentials = CredentialCache.DefaultCredentials;
                     client.Proxy = defaultWebProxy;
@@ -669,13 +662,12 @@ namespace bridazo
                     }
 
                     _PdfSignAPIReq.AppProfileName = apiSession.AppProfileName;
-                    _PdfSignAPIReq.SizeOrPages = SizeOrPages;
                     request.AddBody(_PdfSignAPIReq);
                     var response = client.Execute(request);
 
                     apiTxnLogArgs = APITools.ScanAPIResponse(apiSession.TxnId[ThreadId],
                                                                                             apiSession.ProfileName,
-                                                                                            PgName,
+                                                                                            ApiAction,
                                                                                             response);
 
 
@@ -693,7 +685,7 @@ namespace bridazo
                         }
                         apiTxnLogArgs = APITools.SetAPITxnLogArgs(apiSession.TxnId[ThreadId],
                                                                                                   apiSession.ProfileName,
-                                                                                                  PgName,
+                                                                                                  ApiAction,
                                                                                                   IsSuccess, "", TxnOutcome);
 
                     }
@@ -701,13 +693,13 @@ namespace bridazo
                 catch (Exception ex)
                 {
                     IsSuccess = false; TxnOutcome = ex.Message;
-                    apiTxnLogArgs = APITools.SetAPITxnLogArgs(apiSession.TxnId[ThreadId], apiSession.ProfileName, PgName, IsSuccess, "", TxnOutcome);
+                    apiTxnLogArgs = APITools.SetAPITxnLogArgs(apiSession.TxnId[ThreadId], apiSession.ProfileName, ApiAction, IsSuccess, "", TxnOutcome);
                 }
 
             }
 
             apiSession.LogAPITxn(apiTxnLogArgs);
-            var TRWSResp = new TxnRespWithSign()
+            var signResp = new TxnRespWithSign()
             {
                 IsSuccess = IsSuccess,
                 ErrorCode = apiTxnLogArgs.ErrCode,
@@ -715,9 +707,9 @@ namespace bridazo
             };
             if (IsSuccess)
             {
-                TRWSResp.Sign = Convert.FromBase64String(apiResp.Data);
+                signResp.Sign = Convert.FromBase64String(apiResp.Data);
             }
-            return TRWSResp;
+            return signResp;
         }
 
     }
