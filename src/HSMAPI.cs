@@ -84,7 +84,7 @@ namespace bridazo
             return resp;
         }
 
-        public static TxnResp GetProfileCert(HSMProfile hsp)
+        public static TxnResp GetProfileCert(HSMProfile hsmProf)
         {
             TxnResp resp = new TxnResp() { IsSuccess = true };
             try
@@ -93,10 +93,10 @@ namespace bridazo
                 {
                     PkcsUtils.ProtectPKCS11 = new Pkcs11InteropFactories().Pkcs11LibraryFactory.LoadPkcs11Library(new Pkcs11InteropFactories(), PkcsUtils.ProtectPKCS11Lib, AppType.MultiThreaded);
                 }
-                PKCSSession PS = PkcsUtils.GetCSCProfileSession(hsp, "0");
-                byte[] pvtCert = Pkcs7SignGen.GetProfileCertificates(PS, hsp.ProfileName).SigningCert;
+                PKCSSession PS = PkcsUtils.GetCSCProfileSession(hsmProf, "0");
+                byte[] signingCert = Pkcs7SignGen.GetProfileCertificates(PS, hsmProf.ProfileName).SigningCert;
 
-                resp.TxnOutcome = Convert.ToBase64String(pvtCert);
+                resp.TxnOutcome = Convert.ToBase64String(signingCert);
 
             }
             catch (Pkcs11Exception ex)

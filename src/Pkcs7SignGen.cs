@@ -53,17 +53,16 @@ namespace bridazo
 
         public static ProfileCerts GetProfileCertificates(PKCSSession PS, string ProfileName)
         {
-            string strProfileName = ProfileName;
             ProfileCerts p;
-            if (!PkcsUtils.dictCertPath.TryGetValue(strProfileName, out p))
+            if (!PkcsUtils.dictCertPath.TryGetValue(ProfileName, out p))
             {
                 p = new ProfileCerts();
                 p.SigningCert = GetSigningCertificate(PS);
 
                 p.CertPath = CertUtils.BuildCertPath(p.SigningCert, GetAllCertificates(), true);
-                if (!PkcsUtils.dictCertPath.ContainsKey(strProfileName))
+                if (!PkcsUtils.dictCertPath.ContainsKey(ProfileName))
                 {
-                    PkcsUtils.dictCertPath.Add(strProfileName, p);
+                    PkcsUtils.dictCertPath.Add(ProfileName, p);
                 }
             }
             return p;
@@ -104,19 +103,19 @@ namespace bridazo
 
         public static byte[] GeneratePKCS7Signature(PKCSSession PS, byte[] dataHash, bool detached, X509Certificate signingCertificate, ICollection<X509Certificate> certPath, HashAlgorithm hashAlgo)
         {
-            return BuildPKCS7Signature(dataHash, detached, signingCertificate, certPath, hashAlgo, (signedAttrSet, sha256Identifier) =>
+            return BuildPKCS7Signature(dataHash, detached, signingCertificate, certPath, hashAlgo, (signedAttrSet, digestAlgorithm) =>
             {
-                byte[] digyToSign = CertUtils.ComputeDigest(CertUtils.GetHashGenerator(hashAlgo), signedAttrSet.GetDerEncoded());
+                byte[] digestToSign = CertUtils.ComputeDigest(CertUtils.GetHashGenerator(hashAlgo), signedAttrSet.GetDerEncoded());
 
                 // DigestInfo, its AlgorithmIdentifier with NULL parameters (PKCS#1 v1.5)
-                byte[] digyToSignInfo = new DigestInfo(new AlgorithmIdentifier(sha256Identifier.Algorithm, DerNull.Instance), digyToSign).GetDerEncoded();
+                byte[] digestInfoToSign = new DigestInfo(new AlgorithmIdentifier(digestAlgorithm.Algorithm, DerNull.Instance), digestToSign).GetDerEncoded();
 
 
                 // Sign DigestInfo with token signing certificate
                 byte[] signature = null;
                 using (IMechanism mechanism = PS.TokenSession.Factories.MechanismFactory.Create(CKM.CKM_RSA_PKCS))
                 {
-                    signature = PS.TokenSession.Sign(mechanism, PS.PvtKeyHandle, digyToSignInfo);
+                    signature = PS.TokenSession.Sign(mechanism, PS.PvtKeyHandle, digestInfoToSign);
                 }
                 return signature;
             });
@@ -134,17 +133,17 @@ namespace bridazo
 
             // digestAlgorithms
             Asn1EncodableVector digestAlgorithms = new Asn1EncodableVector();
-            AlgorithmIdentifier sha256Identifier = new AlgorithmIdentifier(new DerObjectIdentifier(HashOID), null);
-            digestAlgorithms.Add(sha256Identifier);
+            AlgorithmIdentifier digestAlgorithm = new AlgorithmIdentifier(new DerObjectIdentifier(HashOID), null);
+            digestAlgorithms.Add(digestAlgorithm);
 
             // ContentInfo           
             ContentInfo contentInfo = new ContentInfo(PkcsObjectIdentifiers.Data, detached ? null : new DerOctetString(dataHash));
 
             // certificates                 
-            Asn1EncodableVector v = new Asn1EncodableVector();
-            foreach (X509Certificate cert3 in certPath)
+            Asn1EncodableVector certificates = new Asn1EncodableVector();
+            foreach (X509Certificate cert in certPath)
             {
-                v.Add(X509CertificateStructure.GetInstance(Asn1Object.FromByteArray(cert3.GetEncoded())));
+                certificates.Add(X509CertificateStructure.GetInstance(Asn1Object.FromByteArray(cert.GetEncoded())));
             }
 
             // SignerInfo:            
@@ -161,24 +160,24 @@ namespace bridazo
                 new DerSet(new Time(new DerUtcTime(DateTime.UtcNow)))));
 
             DerSet signedAttrSet = new DerSet(signedAttributes);
-            byte[] signature = sign(signedAttrSet, sha256Identifier);
+            byte[] signature = sign(signedAttrSet, digestAlgorithm);
 
             SignerInfo signerInfo = new SignerInfo(
                 new SignerIdentifier(new IssuerAndSerialNumber(signingCertificate.IssuerDN, signingCertificate.SerialNumber)),
-                sha256Identifier,
+                digestAlgorithm,
                 signedAttrSet,
                 new AlgorithmIdentifier(PkcsObjectIdentifiers.RsaEncryption, null),
                 new DerOctetString(signature),
                 null);
-            Asn1EncodableVector v1 = new Asn1EncodableVector();
-            v1.Add(signerInfo.ToAsn1Object());
+            Asn1EncodableVector signerInfos = new Asn1EncodableVector();
+            signerInfos.Add(signerInfo.ToAsn1Object());
 
             SignedData signedData = new SignedData(
                 new DerSet(digestAlgorithms),
                 contentInfo,
-                new BerSet(v),
+                new BerSet(certificates),
                 null,
-                new DerSet(v1));
+                new DerSet(signerInfos));
 
             return new ContentInfo(PkcsObjectIdentifiers.SignedData, signedData).GetDerEncoded();
         }
