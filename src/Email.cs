@@ -32,11 +32,10 @@ namespace bridazo
                                                              string EmailBCC = ""
                                                              )
         {
-            var task = Task.Run(() =>
+            return await Task.Run(() =>
             {
                 return SendEmailUsingSMTP(smtpInfo, EmailTo, MailSubject, MailBody, IsMsgBodyHTML, ListOfFileTobeAttach, EmailCC, EmailBCC);
             });
-            return await task;
         }
 
         /// <summary>Send Email using SMTP Configuration</summary>
@@ -295,11 +294,10 @@ namespace bridazo
                                                                 string EmailCC = "",
                                                                 string EmailBCC = "")
         {
-            var task = Task.Run(() =>
+            return await Task.Run(() =>
             {
                 return SendEmailUsingOutlook(senderEmail, EmailTo, MailSubject, MailBody, ListOfFileTobeAttach, EmailCC, EmailBCC);
             });
-            return await task;
         }
 
         /// <summary>Send Email using Licensed Outlook Configuration</summary>
