@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 
 namespace bridazo
 {
-    public class ICEGATEJosn
+    public class ICEGATEJson
     {
         [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
         public HeaderDetails headerField { get; set; }

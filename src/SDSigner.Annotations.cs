@@ -31,8 +31,6 @@ namespace bridazo
 
             try
             {
-                byte[] PdfFile = InputFile;
-
                 // A null or empty settings list is rejected before the PDF is parsed. Such a call
                 // returns quickly with the original bytes and a message.
                 if (annotationSettings == null || annotationSettings.Count == 0)
@@ -43,7 +41,7 @@ namespace bridazo
 
                 // Bytes that are not a readable PDF throw while loading, and that error is
                 // reported through the general catch with the original bytes returned.
-                PdfLoadedDocument pdfLoadedDocument = new PdfLoadedDocument(PdfFile);
+                PdfLoadedDocument pdfLoadedDocument = new PdfLoadedDocument(InputFile);
                 // The document is saved into this stream only after all settings have been
                 // applied.
                 MemoryStream outputFile = new MemoryStream();

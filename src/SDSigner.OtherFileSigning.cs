@@ -34,8 +34,7 @@ namespace bridazo
         {
             // Runs the synchronous signer on a thread-pool thread; the result and any failure text
             // come back in the same response object.
-            TxnRespWithFile objTxn = await Task.Run(() => SignOtherFile(InputFile, profSignatureSetting, TemplateType, SignatureTemplate, OutputFile));
-            return objTxn;
+            return await Task.Run(() => SignOtherFile(InputFile, profSignatureSetting, TemplateType, SignatureTemplate, OutputFile));
         }
 
         /// <summary>
@@ -174,8 +173,7 @@ namespace bridazo
         /// <returns>Signed File As Byte() and Signing outcome as 'TxnRespWithFile' Object</returns>
         public async Task<TxnRespWithFile> SignIcegateFileAsync(Byte[] InputFile, SignatureSetting profSignatureSetting, TemplateTypes TemplateType, ContentToSignTypes ContetnToSign, String OutputFile = "")
         {
-            TxnRespWithFile objTxn = await Task.Run(() => SignIcegateFile(InputFile, profSignatureSetting, TemplateType, ContetnToSign, OutputFile));
-            return objTxn;
+            return await Task.Run(() => SignIcegateFile(InputFile, profSignatureSetting, TemplateType, ContetnToSign, OutputFile));
         }
 
 
@@ -190,7 +188,7 @@ namespace bridazo
         /// <returns>Signed File As Byte() and Signing outcome as 'TxnRespWithFile' Object</returns>
         public TxnRespWithFile SignIcegateFile(Byte[] InputFile, SignatureSetting profSignatureSetting, TemplateTypes TemplateType, ContentToSignTypes ContetnToSign, String OutputFile = "")
         {
-            String JavaLibVersion = "BridaZo.lib " + Assembly.GetExecutingAssembly().GetName().Version.ToString();
+            String SignerVersion = "BridaZo.lib " + Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
             TxnRespWithFile objTxn = new TxnRespWithFile() { IsSuccess = false, SignedFile = null, TxnOutcome = "" };
 
@@ -222,14 +220,14 @@ namespace bridazo
                 }
 
                 Byte[] ContentToSign = null;
-                ICEGATEJosn objICEJson = new ICEGATEJosn();
+                ICEGATEJson objICEJson = new ICEGATEJson();
 
                 #region Get Content To Sign
 
                 if (TemplateType == TemplateTypes.icegatejson)
                 {
                     // Input is read as UTF-8 here and again when building the output.
-                    objICEJson = JsonConvert.DeserializeObject<ICEGATEJosn>(Encoding.UTF8.GetString(InputFile));
+                    objICEJson = JsonConvert.DeserializeObject<ICEGATEJson>(Encoding.UTF8.GetString(InputFile));
 
                     if (ContetnToSign == ContentToSignTypes.headerField)
                     {
@@ -304,8 +302,8 @@ namespace bridazo
                 String ReturnContent = "";
                 if (TemplateType == TemplateTypes.icegatejson)
                 {
-                    objICEJson.digSign = new ICEGATEJosn.SigningDetails();
-                    objICEJson.digSign.signerVersion = JavaLibVersion;
+                    objICEJson.digSign = new ICEGATEJson.SigningDetails();
+                    objICEJson.digSign.signerVersion = SignerVersion;
                     objICEJson.digSign.startCertificate = certificateChain;
                     objICEJson.digSign.startSignature = CMSSignedData;
 
@@ -319,23 +317,23 @@ namespace bridazo
                 }
                 else
                 {
-                    StringBuilder Signatoryappendobj = new StringBuilder();
+                    StringBuilder signatureTags = new StringBuilder();
 
-                    Signatoryappendobj.Append("<START-SIGNATURE>");
-                    Signatoryappendobj.Append(CMSSignedData);
-                    Signatoryappendobj.Append("</START-SIGNATURE>");
-                    Signatoryappendobj.Append(Environment.NewLine);
-                    Signatoryappendobj.Append("<START-CERTIFICATE>");
-                    Signatoryappendobj.Append(certificateChain);
-                    Signatoryappendobj.Append("</START-CERTIFICATE>");
-                    Signatoryappendobj.Append(Environment.NewLine);
-                    Signatoryappendobj.Append("<SIGNER-VERSION>");
-                    Signatoryappendobj.Append(JavaLibVersion);
-                    Signatoryappendobj.Append("</SIGNER-VERSION>");
+                    signatureTags.Append("<START-SIGNATURE>");
+                    signatureTags.Append(CMSSignedData);
+                    signatureTags.Append("</START-SIGNATURE>");
+                    signatureTags.Append(Environment.NewLine);
+                    signatureTags.Append("<START-CERTIFICATE>");
+                    signatureTags.Append(certificateChain);
+                    signatureTags.Append("</START-CERTIFICATE>");
+                    signatureTags.Append(Environment.NewLine);
+                    signatureTags.Append("<SIGNER-VERSION>");
+                    signatureTags.Append(SignerVersion);
+                    signatureTags.Append("</SIGNER-VERSION>");
 
                     // For text and XML the signature, certificate chain and signer version tags
                     // are appended after a new line, each tag pair on its own line.
-                    ReturnContent = ltrContent + Environment.NewLine + Signatoryappendobj.ToString();
+                    ReturnContent = ltrContent + Environment.NewLine + signatureTags.ToString();
 
                 }
                 // The output is encoded as UTF-8, as the content was decoded.
@@ -564,7 +562,7 @@ namespace bridazo
                 {
                     case SignaturePositionType.BottomRight:
                         {
-                            //2.2 For normal sign
+                            // For normal sign
                             //Provide bounds for signature
                             ImgPosX = signatureSetting.PositionSettings?.SignatureOffsetRight ?? 0f;
                             ImgPosY = signatureSetting.PositionSettings?.SignatureOffsetBottom ?? 0f;
@@ -623,8 +621,8 @@ namespace bridazo
                     case SignaturePositionType.CustomPosition:
                         {
                             //Provide bounds for signature
-                            _PdfSignature.Bounds = new RectangleF((float)(signatureSetting.PositionSettings?.CustomPositionUpperX ?? 0f),
-                                                  (float)(signatureSetting.PositionSettings?.CustomPositionUpperY ?? 0f),
+                            _PdfSignature.Bounds = new RectangleF(signatureSetting.PositionSettings?.CustomPositionUpperX ?? 0f,
+                                                  signatureSetting.PositionSettings?.CustomPositionUpperY ?? 0f,
                                                   ActualSignatureWidth, ActualSignatureHeight);
                             break;
                         }
@@ -634,8 +632,8 @@ namespace bridazo
                             ImgPosX = signatureSetting.PositionSettings?.SignatureOffsetRight ?? 0f;
                             ImgPosY = signatureSetting.PositionSettings?.SignatureOffsetBottom ?? 0f;
                             //Provide bounds for signature
-                            _PdfSignature.Bounds = new RectangleF((float)(signatureSetting.PositionSettings?.CustomPositionUpperX ?? 0f) - ImgPosX,
-                                                  (float)(signatureSetting.PositionSettings?.CustomPositionUpperY ?? 0f) - ImgPosY,
+                            _PdfSignature.Bounds = new RectangleF((signatureSetting.PositionSettings?.CustomPositionUpperX ?? 0f) - ImgPosX,
+                                                  (signatureSetting.PositionSettings?.CustomPositionUpperY ?? 0f) - ImgPosY,
                                                   ActualSignatureWidth, ActualSignatureHeight);
                             break;
                         }
@@ -702,7 +700,7 @@ namespace bridazo
                 }
                 else
                 {
-                    //2.3 In case of Adobe Form as TextSearch Mode
+                    // In case of Adobe Form as TextSearch Mode
                     //Auto Adjust so that Visible name of Signatory fits to Text Search bounds. 
                     _PdfSignature.Bounds = pdfLoadedSignatureField.Bounds;
                     pdfLoadedSignatureField.Signature = _PdfSignature;
@@ -722,7 +720,7 @@ namespace bridazo
                 {
                     case ImagePositionType.BottomRight:
                         {
-                            //3.2 Place Image on BottomRight
+                            // Place Image on BottomRight
                             ImgPosX = signatureSetting.ImageSettings?.CustomImageOffsetRight ?? 0f;
                             ImgPosY = signatureSetting.ImageSettings?.CustomImageOffsetBottom ?? 0f;
 
@@ -740,7 +738,7 @@ namespace bridazo
                         }
                     case ImagePositionType.BottomLeft:
                         {
-                            //3.3 Place Image from left
+                            // Place Image from left
                             ImgPosX = signatureSetting.ImageSettings?.CustomImageOffsetLeft ?? 0f;
                             ImgPosY = signatureSetting.ImageSettings?.CustomImageOffsetBottom ?? 0f;
 
@@ -749,7 +747,7 @@ namespace bridazo
                         }
                     case ImagePositionType.TopRight:
                         {
-                            //3.4 Place on Top
+                            // Place on Top
                             ImgPosX = signatureSetting.ImageSettings?.CustomImageOffsetRight ?? 0f;
                             ImgPosY = signatureSetting.ImageSettings?.CustomImageOffsetTop ?? 0f;
 
@@ -759,14 +757,14 @@ namespace bridazo
                         }
                     case ImagePositionType.TopLeft:
                         {
-                            //3.5 Place on Top
+                            // Place on Top
                             ImgPosX = signatureSetting.ImageSettings?.CustomImageOffsetLeft ?? 0f;
                             ImgPosY = signatureSetting.ImageSettings?.CustomImageOffsetTop ?? 0f;
                             break;
                         }
                     case ImagePositionType.BottomCenter:
                         {
-                            //3.5 Place image at Center
+                            // Place image at Center
                             ImgPosX = signatureSetting.ImageSettings?.CustomImageOffsetLeft ?? 0f;
                             ImgPosY = signatureSetting.ImageSettings?.CustomImageOffsetBottom ?? 0f;
 
@@ -780,7 +778,7 @@ namespace bridazo
                         }
                     case ImagePositionType.TopCenter:
                         {
-                            //3.5 Place image at Center
+                            // Place image at Center
                             ImgPosX = signatureSetting.ImageSettings?.CustomImageOffsetLeft ?? 0f;
                             ImgPosY = signatureSetting.ImageSettings?.CustomImageOffsetTop ?? 0f;
 
@@ -822,7 +820,7 @@ namespace bridazo
                 _PdfSignature.Appearance.Normal.Graphics.DrawImage(CustomSignatureImage, ImgPosX, ImgPosY);
             }
 
-            //5. Place Image on Page
+            // Place Image on Page
             if (signatureSetting.SignPageImageSettings != null)
             {
                 if (signatureSetting.SignPageImageSettings.SignaturePageImage != null)

@@ -26,7 +26,7 @@ namespace bridazo
             TxnResp txnResp = new TxnResp() { IsSuccess = false };
 
             // Create a new PDF loaded signature field.
-            bool FormFlag = false;
+            bool EmptySignatureFieldFound = false;
             PdfLoadedSignatureField signField = null;
             // With no field name given, the name is derived from the page, so page 3 becomes
             // "SDSignature3".
@@ -46,14 +46,13 @@ namespace bridazo
                 }
             }
 
-            PdfLoadedPage page = null;
             // PageNo is 1-based, so page 1 maps to index 0.
-            page = doc.Pages[PageNo - 1] as PdfLoadedPage;
+            PdfLoadedPage page = doc.Pages[PageNo - 1] as PdfLoadedPage;
 
             // Only the first signature field found on the target page is examined, because every
             // branch inside the match ends the loop. If that field is unsigned, it is reused and
-            // FormFlag is set. If it is already signed and has the same name as the new signature,
-            // a new GUID-based name is used so the two names do not clash.
+            // EmptySignatureFieldFound is set. If it is already signed and has the same name as the
+            // new signature, a new GUID-based name is used so the two names do not clash.
             if (doc.Form != null && doc.Form.Fields != null)
             {
                 for (int i = 0; i < doc.Form.Fields.Count; i++)
@@ -65,7 +64,7 @@ namespace bridazo
                         if (signField.Signature == null || string.IsNullOrEmpty(certSubject))
                         {
                             SignatureFieldName = signField.Name;
-                            FormFlag = true;
+                            EmptySignatureFieldFound = true;
                             break;
                         }
                         else
@@ -201,9 +200,9 @@ namespace bridazo
                 // The subject details are cached for SetAppearence to use when it builds the
                 // visible text.
                 signatureSetting.CacheCertDetails = CertificateInfo.GetCertDetails(signatureSetting?.CacheCertificate?.Subject);
-                // When FormFlag is set, the signature fills the existing unsigned field instead of
-                // creating a new field.
-                if (FormFlag) // If there is already exist signature field available in document
+                // When EmptySignatureFieldFound is set, the signature fills the existing unsigned
+                // field instead of creating a new field.
+                if (EmptySignatureFieldFound) // If there is already exist signature field available in document
                 {
                     signature = new PdfSignature(doc, page, signatureSetting.CachePdfCertificate, SignatureFieldName, signField);
                 }
@@ -237,7 +236,7 @@ namespace bridazo
                 #region Signature Appearance
 
                 // The existing field is passed so that the appearance is fitted to that field.
-                if (FormFlag)
+                if (EmptySignatureFieldFound)
                 {
                     this.SetAppearence(signature, page, signatureSetting, SignatoryName, signatureSetting.CacheCertDetails, signField);
                 }
@@ -249,7 +248,7 @@ namespace bridazo
 
                 // Certification is applied only to a newly created field, and only on the first
                 // signed page of the chosen page set. The branches below pick out that page:
-                if (!FormFlag)
+                if (!EmptySignatureFieldFound)
                 {
                     // The branches that test the "Sign1Page" prefix apply certification whenever
                     // AppendMode is set, copying the Certified value, which may be false. The
@@ -425,8 +424,7 @@ namespace bridazo
             bool Certified = false)
         {
             TxnResp txnResp = new TxnResp() { IsSuccess = false };
-            PdfLoadedPage page = null;
-            page = doc.Pages[PageNo - 1] as PdfLoadedPage;
+            PdfLoadedPage page = doc.Pages[PageNo - 1] as PdfLoadedPage;
 
             var SignatoryName = "";
             PdfSignature signature = null;
@@ -578,15 +576,15 @@ namespace bridazo
         }
 
         // PKCS7 signing with signed attributes.
-        private void ComputePdfHashAndSignUsingPkcs7(object sender, PdfSignatureEventArgs ars)
+        private void ComputePdfHashAndSignUsingPkcs7(object sender, PdfSignatureEventArgs args)
         {
             // Compute SHA256 hash of the data.
-            byte[] byteData = ars.Data;
+            byte[] byteData = args.Data;
             byte[] hash = SHA256.Create().ComputeHash(byteData);
 
             if (USBCert != null)
             {
-                ars.SignedData = PdfPKCS7.GeneratePKCS7Signature(hash, true, USBCert, HashAlgorithm.SHA256);
+                args.SignedData = PdfPKCS7.GeneratePKCS7Signature(hash, true, USBCert, HashAlgorithm.SHA256);
             }
             else
             {
@@ -599,17 +597,17 @@ namespace bridazo
         /// <summary>
         /// Only the SHA-256 hash is sent to the signing API, never the document.
         /// </summary>
-        private void ComputePdfHashAndSignUsingAPI(object sender, PdfSignatureEventArgs ars)
+        private void ComputePdfHashAndSignUsingAPI(object sender, PdfSignatureEventArgs args)
         {
             // Compute SHA256 hash of the data.
-            byte[] byteData = ars.Data;
+            byte[] byteData = args.Data;
             byte[] hash = SHA256.Create().ComputeHash(byteData);
 
             // The API call also receives the thread id and SizeOrPages along with the profile.
             var respApi = SharedAPI.SignPdfUsingAPI(hash, apiProfileInfo, _ThreadId, SizeOrPages);
             if (respApi.IsSuccess)
             {
-                ars.SignedData = respApi.Sign;
+                args.SignedData = respApi.Sign;
             }
             else
             {
@@ -620,15 +618,15 @@ namespace bridazo
         /// <summary>
         /// The HSM returns the signature as Base64 text in TxnOutcome.
         /// </summary>
-        private void ComputePdfHashAndSignUsingHSM(object sender, PdfSignatureEventArgs ars)
+        private void ComputePdfHashAndSignUsingHSM(object sender, PdfSignatureEventArgs args)
         {
             // Compute SHA256 hash of the data.
-            byte[] byteData = ars.Data;
+            byte[] byteData = args.Data;
             byte[] hash = SHA256.Create().ComputeHash(byteData);
             TxnResp hsmResp = HSMAPI.Sign(hsmProfile, hash, _ThreadId.ToString(), "");
             if (hsmResp.IsSuccess)
             {
-                ars.SignedData = System.Convert.FromBase64String(hsmResp.TxnOutcome);
+                args.SignedData = System.Convert.FromBase64String(hsmResp.TxnOutcome);
             }
             else
             {

@@ -26,14 +26,13 @@ namespace bridazo
             // Task.Run moves the synchronous, CPU- and I/O-bound signing off the caller's thread;
             // the outcome is always a result object, never a thrown exception from the signing
             // body.
-            var task = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 return SignPDF(SourceFile, PageNo, signatureSetting, SignatureFieldName, AppendMode, Certified,
                                              AdminPasswordForSourcePDF, AdminPasswordForOutputPDF, UserPasswordForOutputPDF,
                                             OutputFilePath,
                                             docWatermarkSetting);
             });
-            return task;
         }
 
         /// <summary>
@@ -41,11 +40,10 @@ namespace bridazo
         /// </summary>
         public async Task<TxnRespWithFile> SignPDFDocumentAsync(SigningProfileInfo signatureProfile, SigningFileInfo signingFileInfo)
         {
-            var task = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 return SignPDFDocument(signatureProfile, signingFileInfo);
             });
-            return task;
         }
         #endregion Async
 
@@ -422,11 +420,11 @@ namespace bridazo
                 TxnRes.IsSuccess = true;
                 TxnRes.SignedFile = signed_file;
             }
-            catch (ExceptionWithErrCode exl)
+            catch (ExceptionWithErrCode ex)
             {
                 ldoc?.Close(true);
-                TxnRes.ErrorCode = exl.ErrorCode;
-                TxnRes.TxnOutcome = exl.Message;
+                TxnRes.ErrorCode = ex.ErrorCode;
+                TxnRes.TxnOutcome = ex.Message;
             }
             catch (Exception ex)
             {
@@ -647,14 +645,13 @@ namespace bridazo
                 return TxnRes;
             }
 
-            var task = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 return SignPDFDocument(SourceFilePath, signatureSetting, SignatureFieldName, AppendMode, Certified,
                                               AdminPasswordForSourcePDF, AdminPasswordForOutputPDF, UserPasswordForOutputPDF,
                                             OutputFilePath,
                                             docWatermarkSetting);
             });
-            return task;
         }
         #endregion Async File Path
 
@@ -700,15 +697,13 @@ namespace bridazo
                                             string OutputFilePath = "",
                                             DocumentWatermark docWatermarkSetting = null)
         {
-            var task = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 return SignPDFDocument(SourceFile, signatureSetting, SignatureFieldName, AppendMode, Certified,
                                              AdminPasswordForSourcePDF, AdminPasswordForOutputPDF, UserPasswordForOutputPDF,
                                             OutputFilePath,
                                              docWatermarkSetting);
             });
-
-            return task;
         }
         #endregion  Sync Byte Array
 

@@ -234,21 +234,21 @@ namespace bridazo
                 Dictionary<int, List<RectangleF>> textCollectionBounds = new Dictionary<int, List<RectangleF>>();
                 // A second, separate copy of the source is loaded only to search for text, then
                 // closed. It has no effect on the document being signed.
-                PdfLoadedDocument stamper;
+                PdfLoadedDocument searchDocument;
                 if (string.IsNullOrEmpty(AdminPasswordForSourcePDF))
                 {
-                    stamper = new PdfLoadedDocument(SourceFile);
+                    searchDocument = new PdfLoadedDocument(SourceFile);
                 }
                 else
                 {
-                    stamper = new PdfLoadedDocument(SourceFile, AdminPasswordForSourcePDF);
+                    searchDocument = new PdfLoadedDocument(SourceFile, AdminPasswordForSourcePDF);
                 }
                 // FindText returns bounds keyed by page index. The signing loop adds 1 to each
                 // key, which makes the keys zero-based pages. A false result stops the call with
                 // CS1007.
-                bool cqReadText = stamper.FindText(signatureSetting?.PositionSettings?.SearchText, out textCollectionBounds);
-                stamper.Close();
-                if (!cqReadText)
+                bool searchTextFound = searchDocument.FindText(signatureSetting?.PositionSettings?.SearchText, out textCollectionBounds);
+                searchDocument.Close();
+                if (!searchTextFound)
                 {
                     resp.ErrorCode = ErrorCodes.CS1007;
                     resp.TxnOutcome = "Search Text not found in PDF document for Signature Position. ";
@@ -543,7 +543,6 @@ namespace bridazo
                                 }
                                 if (signatureSetting.ApplyCustomSignatureSize)
                                 {
-                                    float signaturePositionx = signatureSetting.CustomSignatureWidth;
                                     signaturePositionY = signatureSetting.CustomSignatureHeight;
                                 }
 

@@ -147,7 +147,7 @@ namespace bridazo
         }
         private string SignedIcegateDataWithCertOrUSB(X509Certificate2 SigningCertificate, byte[] dataToSign)
         {
-            string hash = "";
+            string signature = "";
             try
             {
                 // If the private key is not an RSACryptoServiceProvider, rsa is null and the
@@ -158,21 +158,21 @@ namespace bridazo
                 byte[] sha256hash = sha256obj.ComputeHash(dataToSign);
                 // The SHA-256 digest is itself treated as the message and signed with SHA-1, so
                 // the signature covers SHA1(SHA256(data)) rather than a plain SHA-256 signature.
-                hash = Convert.ToBase64String(rsa.SignData(sha256hash, CryptoConfig.MapNameToOID("SHA1")));
+                signature = Convert.ToBase64String(rsa.SignData(sha256hash, CryptoConfig.MapNameToOID("SHA1")));
             }
             catch (Exception ex)
             {
                 Logger.Error(ex);
             }
-            return hash;
+            return signature;
         }
         private string SignedDataWithCertOrUSB(X509Certificate2 SigningCertificate, byte[] dataToSign)
         {
-            string hash = "";
+            string signature = "";
             RSACryptoServiceProvider rsa = SigningCertificate.PrivateKey as RSACryptoServiceProvider;
             try
             {
-                hash = Convert.ToBase64String(rsa.SignData(dataToSign, CryptoConfig.MapNameToOID("SHA256")));
+                signature = Convert.ToBase64String(rsa.SignData(dataToSign, CryptoConfig.MapNameToOID("SHA256")));
             }
             catch (Exception ex)
             {
@@ -194,14 +194,14 @@ namespace bridazo
                         });
                     // An exception thrown by this retry is not caught here and propagates to the
                     // caller.
-                    hash = Convert.ToBase64String(rsaSHA256USB.SignData(dataToSign, CryptoConfig.MapNameToOID("SHA256")));
+                    signature = Convert.ToBase64String(rsaSHA256USB.SignData(dataToSign, CryptoConfig.MapNameToOID("SHA256")));
                 }
                 else
                 {
                     Logger.Error(ex);
                 }
             }
-            return hash;
+            return signature;
         }
         private string SignDataUsingHSM(byte[] dataToSign)
         {

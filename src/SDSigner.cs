@@ -625,10 +625,9 @@ namespace bridazo
 
         private byte[] GetDocumentWithWatermark(byte[] InputFile, DocumentWatermark docWatermarkSetting)
         {
-            byte[] FileDataAfterWatermarkImage = InputFile;
             if (docWatermarkSetting != null)
             {
-                PdfLoadedDocument ld = new PdfLoadedDocument(FileDataAfterWatermarkImage);
+                PdfLoadedDocument ld = new PdfLoadedDocument(InputFile);
                 MemoryStream outputStream = new MemoryStream();
 
                 // Only a non-null setting loads the document; a null setting returns the input
@@ -650,7 +649,7 @@ namespace bridazo
                     if (!String.IsNullOrEmpty(docWatermarkSetting.WatermarkText))
                     {
                         // Text is drawn after the image on the same page, so it lies on top of it.
-                        DrawTextWaterMark(ld, pnp, docWatermarkSetting.WatermarkText ?? "", (float)docWatermarkSetting.WatermarkFont);
+                        DrawTextWaterMark(ld, pnp, docWatermarkSetting.WatermarkText ?? "", docWatermarkSetting.WatermarkFont);
                     }
 
                 }
@@ -663,18 +662,17 @@ namespace bridazo
                 return ResponseBytes;
             }
             else
-                return FileDataAfterWatermarkImage;
+                return InputFile;
         }
 
         private byte[] GetDocumentWithBarcode(byte[] InputFile, BarcodeSettings BarcodeSetting)
         {
             //Authentication bar-codes must be applied after doc watermark is applied
-            byte[] FileDataAfterWatermarkImage = InputFile;
             // An empty or null BarcodeText leaves the input bytes returned unchanged, with nothing
             // loaded.
             if (BarcodeSetting != null && !String.IsNullOrEmpty(BarcodeSetting.BarcodeText))
             {
-                PdfLoadedDocument ld = new PdfLoadedDocument(FileDataAfterWatermarkImage);
+                PdfLoadedDocument ld = new PdfLoadedDocument(InputFile);
                 MemoryStream outputStream = new MemoryStream();
 
                 PdfBitmap image;
@@ -751,15 +749,14 @@ namespace bridazo
                 return ResponseBytes;
             }
             else
-                return FileDataAfterWatermarkImage;
+                return InputFile;
         }
 
         private byte[] GetDocumentWithWatermark(byte[] InputFile, DocumentWatermark docWatermarkSetting, int PageNo)
         {
-            byte[] FileDataAfterWatermarkImage = InputFile;
             if (docWatermarkSetting != null)
             {
-                PdfLoadedDocument ld = new PdfLoadedDocument(FileDataAfterWatermarkImage);
+                PdfLoadedDocument ld = new PdfLoadedDocument(InputFile);
                 MemoryStream outputStream = new MemoryStream();
 
                 if (docWatermarkSetting.DocWatermarkImage != null)
@@ -772,7 +769,7 @@ namespace bridazo
 
                 if (!String.IsNullOrEmpty(docWatermarkSetting.WatermarkText))
                 {
-                    DrawTextWaterMark(ld, PageNo - 1, docWatermarkSetting.WatermarkText ?? "", (float)docWatermarkSetting.WatermarkFont);
+                    DrawTextWaterMark(ld, PageNo - 1, docWatermarkSetting.WatermarkText ?? "", docWatermarkSetting.WatermarkFont);
                 }
 
 
@@ -785,7 +782,7 @@ namespace bridazo
                 return ResponseBytes;
             }
             else
-                return FileDataAfterWatermarkImage;
+                return InputFile;
         }
 
         #endregion

@@ -113,7 +113,7 @@ namespace bridazo.Tests
             Assert.Equal("BridaZo.lib " + typeof(SDSigner).Assembly.GetName().Version, (string)json["digSign"]["signerVersion"]);
             Assert.Equal(Convert.ToBase64String(PfxCert.Certificate.RawData), (string)json["digSign"]["startCertificate"]);
             // headerField: what is signed is the header re-serialized, indented, as the library models it.
-            string signed = JsonConvert.SerializeObject(JsonConvert.DeserializeObject<ICEGATEJosn>(IcegateJson), Formatting.Indented);
+            string signed = JsonConvert.SerializeObject(JsonConvert.DeserializeObject<ICEGATEJson>(IcegateJson), Formatting.Indented);
             AssertIcegateSignature(PfxCert, Encoding.ASCII.GetBytes(signed), (string)json["digSign"]["startSignature"]);
         }
 
